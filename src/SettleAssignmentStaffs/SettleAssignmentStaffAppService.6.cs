@@ -1,0 +1,175 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Sylavex.CommonService.Common;
+using Sylavex.CommonService.Domain;
+using Sylavex.CommonService.Domain.Entities;
+using Sylavex.CommonService.Http;
+using Sylavex.ProjectManagement.Domain.Shared.Managements;
+using Volo.Abp;
+using Volo.Abp.Application.Services;
+using Microsoft.AspNetCore.Authorization;
+using Sylavex.ProjectManagement.SettleAssignmentStaffs.Dtos;
+using Sylavex.ProjectManagement.SettleProjects;
+using Volo.Abp.Domain.Repositories;
+using Sylavex.ProjectManagement.SettleStaffs;
+using Sylavex.CommonService.Domain.Settles;
+using Microsoft.AspNetCore.Http.Features;
+using System.Threading.Tasks;
+using Sylavex.CommonService.EntityFrameworkCore;
+using System.Linq.Dynamic.Core;
+using Volo.Abp.Application.Dtos;
+using Sylavex.CommonService.Domain.UploadRecord;
+using Sylavex.CommonService.Domain.IFile;
+using Volo.Abp.ObjectMapping;
+using System.Net.Http;
+using Microsoft.Extensions.Options;
+
+namespace Sylavex.ProjectManagement.SettleAssignmentStaffs
+{
+    public partial class SettleAssignmentStaffAppService : CrudAppService<SettleAssignmentStaff, SettleAssignmentStaffDto, Guid, GetInputDto, CreateUpdateSettleAssignmentStaffDto, CreateUpdateSettleAssignmentStaffDto>,
+        ISettleAssignmentStaffAppService
+    {
+        /// <summary>
+        /// List表新增
+        /// </summary>
+        /// <param name="input"></param>
+        /// <returns></returns>
+        public async Task<PagedResultDto<SettleAssignmentStaffDto>> PostListAsync(List<CreateUpdateSettleAssignmentStaffDto> input)
+        {
+
+            // The project is taken from the first item only, so every item in the batch is treated
+            // as belonging to that project; an empty list is not handled.
+            var project = (await _settleProjectRepository.GetQueryableAsync()).FirstOrDefault(x => x.Id == input[0].ProjectId);
+            if (project == null) return null;
+            var isDone = await _commonAppService.GetProjectSettleStatus(project.Id);
+            // Nothing is inserted once the project's settlement is done.
+            if (isDone) return null;
+            var list = await _repository.GetQueryableAsync();
+            var staffs = await _staffRepository.GetQueryableAsync();
+            var copyList = new List<CreateUpdateSettleAssignmentStaffDto>();
+            foreach (var dto in input)
+            {
+                // Without an id, staff are matched by name within the project's building company;
+                // an empty name is never looked up.
+                if (dto.StaffId == null)
+                {
+                    if (dto.StaffName != "")
+                    {
+                        var staff = staffs.FirstOrDefault(x =>
+                            x.Name == dto.StaffName && x.CompanyId == project.BuildCompanyId);
+                        if (staff != null)
+                        {
+                            dto.StaffId = staff.Id;
+                        }
+                    }
+                }
+                else
+                {
+                    var staff = staffs.FirstOrDefault(x =>
+                        x.Id == dto.StaffId);
+                    // An unknown id is cleared, so the item is dropped below.
+                    if (staff != null) dto.StaffName = staff.Name;
+                    else dto.StaffId = null;
+                }
+                dto.CascadeId = project.CascadeId;
+                // Duplicates are found by assignment, staff name, year and month against stored
+                // rows only; two identical items in the same input are both inserted.
+                var temp = list.FirstOrDefault(x => x.AssignmentId == dto.AssignmentId && x.StaffName == dto.StaffName && x.Year == dto.Year && x.Month == dto.Month);
+                // Only new items with a resolved staff id are kept.
+                if (temp == null && dto.StaffId != null) copyList.Add(dto);
+            }
+            var data = ObjectMapper.Map<List<CreateUpdateSettleAssignmentStaffDto>, List<SettleAssignmentStaff>>(copyList);
+            await _repository.InsertManyAsync(data);
+            var result = ObjectMapper.Map<List<SettleAssignmentStaff>, List<SettleAssignmentStaffDto>>(data);
+            return new PagedResultDto<SettleAssignmentStaffDto>(result.Count(), result);
+
+        }
+        /// <summary>
+        /// List表新修改
+        /// </summary>
+        /// <param name="input"></param>
+        /// <returns></returns>
+        public async Task<PagedResultDto<SettleAssignmentStaffDto>> PutListAsync(PutListDto input)
+        {
+            // These are the only fields the bulk edit compares and copies.
+            var names = new string[] { "StaffName", "Cost", "RealDays", "Duty", "AchieveNum" };
+            var copyDate = new List<SettleAssignmentStaffDto>();
+            var data = new List<SettleAssignmentStaff>();
+            
+
+            var list = await _repository.GetQueryableAsync();
+            var isTrue = false;
+
+            foreach (var dto in input.Staffs)
+            {
+                var temp = list.FirstOrDefault(x => x.Id == dto.Id);
+                // Ids that are not found are skipped silently.
+                if (temp == null) continue;
+                foreach (var name in names)
+                {
+                    if (name == "StaffName")
+                    {
+                        if (dto.StaffName != temp.StaffName)
+                        {
+                            temp.StaffName = dto.StaffName;
+                            isTrue = true;
+                        }
+                    }
+                    else
+                    {
+                        var prop = typeof(SettleAssignmentStaffDto).GetProperty(name);
+                        var prop1 = typeof(SettleAssignmentStaff).GetProperty(name);
+                        // Both values are converted to the entity property's type before
+                        // comparing, so a DTO value of a different numeric type still compares
+                        // equal when the amounts match.
+                        dynamic x = Convert.ChangeType(prop.GetValue(dto, null), prop1.PropertyType);
+                        dynamic y = Convert.ChangeType(prop1.GetValue(temp, null), prop1.PropertyType);
+                        if (x != y)
+                        {
+                            // The entity is overwritten with the DTO value, converted to the
+                            // entity property's type.
+                            prop1.SetValue(temp, Convert.ChangeType(prop.GetValue(dto, null), prop1.PropertyType));
+                            isTrue = true;
+                            if (name == "Cost")
+                            {
+                                if (dto.StaffId == null)
+                                {
+                                    // With no StaffId, staff are looked up by name alone, with no
+                                    // company filter; GetAsync expects a match to exist.
+                                    var staff = await _staffRepository.GetAsync(x => x.Name == temp.StaffName);
+                                    dto.StaffId = staff.Id;
+                                }
+                                // A changed Cost adds the entity here and again below, so the same
+                                // entity can appear twice in the update list.
+                                data.Add(temp);
+                            }
+                            if (name == "RealDays")
+                            {
+                                // Cost is handled before RealDays in the names order, so a cost
+                                // recalculated here updates only the returned DTO; the entity
+                                // keeps the cost written in the Cost step. Example: 3 real days at
+                                // a daily pay of 200 gives 600.
+                                if (dto.Cost != temp.Cost) dto.Cost = dto.RealDays * temp.DailyPay;
+                            }
+
+                        }
+                    }
+                }
+                if (isTrue)
+                {
+                    data.Add(temp);
+                    dto.CascadeId = temp.CascadeId;
+                    copyDate.Add(dto);
+                }
+                // The change flag is reset for each record.
+                isTrue = false;
+            }
+            // Only the records that changed are saved, and the returned page holds only their
+            // DTOs.
+            await _repository.UpdateManyAsync(data);
+            return new PagedResultDto<SettleAssignmentStaffDto>(copyDate.Count(), copyDate);
+        }
+
+    }
+}

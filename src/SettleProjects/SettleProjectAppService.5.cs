@@ -1,0 +1,92 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Microsoft.AspNetCore.Authorization;
+using Sylavex.ProjectManagement.SettleAssignmentStaffs;
+using Sylavex.ProjectManagement.SettleProjects.Dtos;
+using Sylavex.ProjectManagement.SettleStaffs;
+using Sylavex.ProjectManagement.SettleStaffs.Dtos;
+using Volo.Abp.Application.Dtos;
+using Volo.Abp.Application.Services;
+using Volo.Abp.Domain.Repositories; 
+
+namespace Sylavex.ProjectManagement.SettleProjects
+{
+    [Authorize("ProjectManagement.SettleProject")]
+    public partial class SettleProjectAppService : CrudAppService<SettleProject, SettleProjectDto, Guid, GetInputDto, CreateUpdateSettleProjectDto, CreateUpdateSettleProjectDto>, ISettleProjectAppService
+    {
+        /// <summary>
+        /// Same paging and filtering as the standard list, mapped to the short select form.
+        /// </summary>
+        public async Task<PagedResultDto<SettleProjectSelectDto>> GetSelectListAsync(GetInputDto input)
+        {
+            var pagedResult = await base.GetListAsync(input);
+            // The cast assumes the base paged result holds a List<SettleProjectDto>; any other
+            // collection type throws InvalidCastException.
+            var mapItems = ObjectMapper.Map<List<SettleProjectDto>, List<SettleProjectSelectDto>>((List<SettleProjectDto>)pagedResult.Items);
+            // TotalCount comes from the unmapped query, so it counts all matching projects, not
+            // just this page.
+            return new PagedResultDto<SettleProjectSelectDto>(pagedResult.TotalCount, mapItems);
+        }
+
+        public async Task<PagedResultDto<SettleProjectTableDto>> GetTableListAsync(GetInputDto input)
+        {
+            var pagedResult = await base.GetListAsync(input);
+            var mapItems = ObjectMapper.Map<List<SettleProjectDto>, List<SettleProjectTableDto>>((List<SettleProjectDto>)pagedResult.Items);
+
+            return new PagedResultDto<SettleProjectTableDto>(pagedResult.TotalCount, mapItems);
+        }
+
+        // 获取项目成员详细信息
+        public async Task<List<SettleStaffDto>> GetStaffsAsync(Guid id)
+        {
+            var projectStaffs = (await _projectStaffRepository.GetQueryableAsync()).Where(x => x.ProjectId == id).ToList();
+            List<SettleStaff> staffs = [];
+
+            var staffsRes = await _staffRepository.GetQueryableAsync();
+
+            foreach (var item in projectStaffs)
+            {
+                // Runs a separate query per project-staff row. A staff member linked twice to the
+                // project is added twice, and links to missing staff are dropped.
+                var staff = staffsRes.FirstOrDefault(x => x.Id == item.StaffId);
+
+                if (staff != null)
+                {
+                    staffs.Add(staff);
+                }
+            }
+
+            return ObjectMapper.Map<List<SettleStaff>, List<SettleStaffDto>>(staffs);
+        }
+
+        // 获取项目结算人员
+        public async Task<List<SettleStaffDto>> GetSettleStaffsAsync(Guid id)
+        {
+            var staffsRes = await _assignmentStaffRepository.GetQueryableAsync();
+
+            // Grouping by StaffId yields each assigned staff member once, even when they have
+            // several assignment rows for this project.
+            var grouped = staffsRes.Where(x => x.ProjectId == id).GroupBy(x => x.StaffId);
+            List<SettleStaff> staffList = [];
+
+            var staffsRes2 = await _staffRepository.GetQueryableAsync();
+
+            foreach (var group in grouped)
+            {
+                // One lookup per group; a StaffId with no matching staff row is skipped, so the
+                // result can be shorter than the number of groups.
+                var staff = staffsRes2.FirstOrDefault(x => x.Id == group.Key);
+
+                if (staff != null)
+                {
+                    staffList.Add(staff);
+                }
+            }
+
+            return ObjectMapper.Map<List<SettleStaff>, List<SettleStaffDto>>(staffList);
+        }
+
+    }
+}

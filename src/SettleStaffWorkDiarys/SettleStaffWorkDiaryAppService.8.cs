@@ -1,0 +1,96 @@
+using Microsoft.AspNetCore.Authorization;
+using Sylavex.CommonService.Dtos;
+using Sylavex.ProjectManagement.SettleStaffWorkDiarys.Dtos;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Linq.Dynamic.Core;
+using System.Linq.Expressions;
+using System.Threading.Tasks;
+using Volo.Abp.Application.Dtos;
+using Volo.Abp.Application.Services;
+using Volo.Abp.Domain.Repositories;
+
+namespace Sylavex.ProjectManagement.SettleStaffWorkDiarys
+{
+    public partial class SettleStaffWorkDiaryAppService : CrudAppService<SettleStaffWorkDiary, SettleStaffWorkDiaryDto, Guid, GetInputDto, CreateUpdateSettleStaffWorkDiaryDto, CreateUpdateSettleStaffWorkDiaryDto>,
+        ISettleStaffWorkDiaryAppService
+    {
+        /// <summary>
+        /// Builds one yearly diary per staff member for the project and either inserts it or folds
+        /// it into the stored diary for that staff member and year. Returns true once done; an
+        /// empty project inserts nothing.
+        /// </summary>
+        public async Task<bool> SettleCalculate(Guid projectId)
+        {
+            var repositoryQueryable = await _repository.GetQueryableAsync();
+            var settleAssignmentStaffsRepositoryQueryable = await _settleAssignmentStaffsRepository.GetQueryableAsync();
+            // Year then month order matters: StaffWorkSwitchCal is applied to each month in turn,
+            // so records must arrive chronologically.
+            var query = settleAssignmentStaffsRepositoryQueryable.Where(x => x.ProjectId == projectId).OrderBy(x => x.Year).ThenBy(x => x.Month);
+            var queryGroup = query.GroupBy(x => x.StaffId);
+            List<CreateUpdateSettleStaffWorkDiaryDto> allList = new List<CreateUpdateSettleStaffWorkDiaryDto>();
+            foreach (var groupItem in queryGroup)
+            {
+
+                foreach (var item in groupItem)
+                {
+                    // Lookup is by StaffId only, so a staff member's records across several years
+                    // all accumulate into the first dto, whose Year is taken from the earliest
+                    // record.
+                    var dto = allList.FirstOrDefault(x => x.StaffId == item.StaffId);
+                    if (dto is null)
+                    {
+                        dto = new CreateUpdateSettleStaffWorkDiaryDto { StaffId = item.StaffId, StaffName = item.StaffName, Year = item.Year };
+                        allList.Add(dto);
+                    }
+                    StaffWorkSwitchCal(item, dto);
+                }
+
+
+            }
+            List<CreateUpdateSettleStaffWorkDiaryDto> addList = new List<CreateUpdateSettleStaffWorkDiaryDto>();
+            List<CreateUpdateSettleStaffWorkDiaryDto> editList = new List<CreateUpdateSettleStaffWorkDiaryDto>();
+            foreach (var dto in allList)
+            {
+                var sharpenWorkDiary = repositoryQueryable.FirstOrDefault(x => x.StaffId == dto.StaffId && x.Year == dto.Year);
+                if (sharpenWorkDiary is null)
+                {
+                    addList.Add(dto);
+
+                }
+                else
+                {
+                    var diary = ObjectMapper.Map<CreateUpdateSettleStaffWorkDiaryDto, SettleStaffWorkDiary>(dto);
+                    // The fresh figures are combined with the stored diary rather than replacing
+                    // it, then copied back onto the tracked entity.
+                    StaffLogicOr(diary, sharpenWorkDiary);
+                    var updateDto = ObjectMapper.Map<SettleStaffWorkDiary, CreateUpdateSettleStaffWorkDiaryDto>(diary);
+                    ObjectMapper.Map(updateDto, sharpenWorkDiary);
+                }
+            }
+            if (addList.Count() > 0)
+            {
+                // Only new diaries are inserted here; edits to existing ones rely on the mapped
+                // changes being tracked and persisted.
+                await PostList(addList);
+            }
+            return true;
+        }
+        public override async Task<SettleStaffWorkDiaryDto> UpdateAsync(Guid id, CreateUpdateSettleStaffWorkDiaryDto input)
+        {
+            var queryable = await _repository.GetQueryableAsync();
+            var query = queryable.Where(x => x.Id == id);
+
+            // Restricts the lookup to the caller's cascade scope; a diary outside it yields null
+            // instead of being updated.
+            query = await _commonAppService.FilterByCascadeIds(query, flagCascadeId);
+
+            if (query.Count() == 0)
+            {
+                return null;
+            }
+            return await base.UpdateAsync(id, input);
+        }
+    }
+}
