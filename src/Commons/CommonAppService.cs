@@ -142,4 +142,13 @@ public class CommonAppService : ProjectManagementAppService, ICommonAppService
             return true;
         return false;
     }
+
+    /// <summary>
+    /// 检查项目是否可修改：已结算的项目不可修改和删除
+    /// </summary>
+    public async Task CheckSettleProjectRevise(Guid id)
+    {
+        if (await GetProjectSettleStatus(id).ConfigureAwait(false))
+            throw new Volo.Abp.UserFriendlyException("该项目已结算不可修改。");
+    }
 }

@@ -3,7 +3,6 @@ using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Sylavex.ClassLibrary;
 using Sylavex.ProjectManagement.Commons;
-using Sylavex.ProjectManagement.ExpressionBuilding;
 using Sylavex.ProjectManagement.SettleAssignments;
 using Sylavex.ProjectManagement.SettleAssignmentStaffs.Dtos;
 using Sylavex.ProjectManagement.SettleProjects;
@@ -20,7 +19,6 @@ using Volo.Abp.Application.Dtos;
 using Volo.Abp.Application.Services;
 using Volo.Abp.Domain.Repositories;
 using Volo.Abp.ObjectMapping;
-using Volo.Abp.Security.Claims;
 
 namespace Sylavex.ProjectManagement.SettleAssignmentStaffs
 {
@@ -171,8 +169,8 @@ namespace Sylavex.ProjectManagement.SettleAssignmentStaffs
                 itemDtos.Add(cuDto);
             }
 
-            // Records are created through PostList, so no staff name is set on them here.
-            var dtos = await PostList(itemDtos).ConfigureAwait(false);
+            // Records are created through PostListAsync, so no staff name is set on them here.
+            var dtos = await PostListAsync(itemDtos).ConfigureAwait(false);
 
 
             return ObjectMapper.Map<List<SettleAssignmentStaffDto>, List<SettleAssignmentStaffTableDto>>(dtos.Items.ToList());
@@ -204,37 +202,6 @@ namespace Sylavex.ProjectManagement.SettleAssignmentStaffs
         }
 
        
-
-        public async override Task<SettleAssignmentStaffDto> UpdateAsync(Guid id, CreateUpdateSettleAssignmentStaffDto input)
-        {
-
-          
-
-            var result = await base.UpdateAsync(id, input).ConfigureAwait(false);
-
-          
-            return result;
-
-        
-        }
-        public async override Task<SettleAssignmentStaffDto> GetAsync(Guid id)
-        {
-
-
-            var result = await base.GetAsync(id).ConfigureAwait(false);
-
-
-            return result;
-
-        }
-
-        public async override Task DeleteAsync(Guid id)
-        {
-   
-            await base.DeleteAsync(id).ConfigureAwait(false);
-
-         
-        }
 
         public class PutListDto
         {

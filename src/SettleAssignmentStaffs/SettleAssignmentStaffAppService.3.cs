@@ -12,7 +12,6 @@ using Sylavex.ClassLibrary;
 using Volo.Abp.Identity;
 using Volo.Abp.Domain.Repositories;
 using Sylavex.ProjectManagement.SettleAssignments;
-using Sylavex.ProjectManagement.BasicContractStaffs;
 
 namespace Sylavex.ProjectManagement.SettleAssignmentStaffs
 {
@@ -35,7 +34,7 @@ namespace Sylavex.ProjectManagement.SettleAssignmentStaffs
         /// </summary>
         /// <param name="id"></param>
         /// <returns></returns>
-        public new async Task DeleteAsync(Guid id)
+        public override async Task DeleteAsync(Guid id)
         {
             // The filter by id runs before the scope filter so at most one row is checked against
             // the caller's scope.
@@ -79,9 +78,9 @@ namespace Sylavex.ProjectManagement.SettleAssignmentStaffs
                 _obj.StaffId = staffId;
                 input.Add(_obj);
             };
-           // All months are saved in one PostList call, one record per month for the same staff
+           // All months are saved in one PostListAsync call, one record per month for the same staff
            // member and year.
-           var result = await PostList(input);
+           var result = await PostListAsync(input);
             return ObjectMapper.Map<List<SettleAssignmentStaffDto>, List<SettleAssignmentStaffTableDto>>(result.Items.ToList());
         }
         /// <summary>

@@ -1,26 +1,19 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Sylavex.CommonService.Common;
-using Sylavex.CommonService.Domain;
-using Sylavex.CommonService.Domain.Entities;
-using Sylavex.CommonService.Http;
-using Sylavex.ProjectManagement.Domain.Shared.Managements;
 using Volo.Abp;
 using Volo.Abp.Application.Services;
 using Microsoft.AspNetCore.Authorization;
+using Microsoft.AspNetCore.Mvc;
 using Sylavex.ProjectManagement.SettleAssignmentStaffs.Dtos;
 using Sylavex.ProjectManagement.SettleProjects;
 using Volo.Abp.Domain.Repositories;
 using Sylavex.ProjectManagement.SettleStaffs;
-using Sylavex.CommonService.Domain.Settles;
 using Microsoft.AspNetCore.Http.Features;
 using System.Threading.Tasks;
 using Sylavex.CommonService.EntityFrameworkCore;
 using System.Linq.Dynamic.Core;
 using Volo.Abp.Application.Dtos;
-using Sylavex.CommonService.Domain.UploadRecord;
-using Sylavex.CommonService.Domain.IFile;
 using Volo.Abp.ObjectMapping;
 using System.Net.Http;
 using Microsoft.Extensions.Options;
@@ -90,6 +83,7 @@ namespace Sylavex.ProjectManagement.SettleAssignmentStaffs
         /// </summary>
         /// <param name="input"></param>
         /// <returns></returns>
+        [NonAction]
         public async Task<PagedResultDto<SettleAssignmentStaffDto>> PutListAsync(PutListDto input)
         {
             // These are the only fields the bulk edit compares and copies.
@@ -101,7 +95,7 @@ namespace Sylavex.ProjectManagement.SettleAssignmentStaffs
             var list = await _repository.GetQueryableAsync();
             var isTrue = false;
 
-            foreach (var dto in input.Staffs)
+            foreach (var dto in input.Dtos)
             {
                 var temp = list.FirstOrDefault(x => x.Id == dto.Id);
                 // Ids that are not found are skipped silently.

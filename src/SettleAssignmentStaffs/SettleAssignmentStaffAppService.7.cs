@@ -6,16 +6,12 @@ using System.Reflection;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Authorization;
 using Sylavex.CommonService;
-using Sylavex.ProjectManagement.Equipments.Dtos;
-using Sylavex.ProjectManagement.MarketingLiterature.Dtos;
-using Sylavex.ProjectManagement.MarketingLiterature;
 using Sylavex.ProjectManagement.SettleAssignmentStaffs.Dtos;
 using Sylavex.ClassLibrary;
 using Volo.Abp.Application.Dtos;
 using Volo.Abp.Domain.Repositories;
 using Volo.Abp.Identity;
 using System.Linq.Dynamic.Core;
-using Sylavex.ProjectManagement.ProjectStaffInfos;
 
 
 namespace Sylavex.ProjectManagement.SettleAssignmentStaffs

@@ -1,6 +1,3 @@
-using Sylavex.CommonService.Domain.Services.Storages;
-using Sylavex.CommonService.EntityFrameworkCore.Attachments;
-using Sylavex.CommonService.EntityFrameworkCore.StorageInfos;
 using Sylavex.ProjectManagement.Commons;
 using Sylavex.ProjectManagement.SettleAssignments;
 using Sylavex.ProjectManagement.SettleProjects;
@@ -21,12 +18,12 @@ using Volo.Abp.Application.Services;
 using Volo.Abp.Domain.Repositories;
 using Sylavex.ProjectManagement.SettleAssignmentStaffs.Dtos;
 using Microsoft.AspNetCore.Http;
-using Volo.Abp.Domain.Services;
 using AutoMapper.Internal.Mappers;
 using Sylavex.ClassLibrary;
 using Microsoft.AspNetCore.Mvc;
 using Sylavex.ProjectManagement;
-using ChangeStatusItemRequestDto = Sylavex.ProjectManagement.SettleAssignmentStaffs.Dtos.ChangeStatusItemRequestDto;
+using Sylavex.ProjectManagement.Permissions;
+using System.Linq.Expressions;
 
 namespace Sylavex.ProjectManagement.SettleAssignmentStaffs
 {
@@ -35,6 +32,46 @@ namespace Sylavex.ProjectManagement.SettleAssignmentStaffs
     /// </summary>
     public partial class SettleAssignmentStaffAppService : CrudAppService<SettleAssignmentStaff, SettleAssignmentStaffDto, Guid, GetInputDto, CreateUpdateSettleAssignmentStaffDto, CreateUpdateSettleAssignmentStaffDto>, ISettleAssignmentStaffAppService
     {
+        protected override string GetPolicyName { get; set; } = ProjectManagementPermissions.SettleAssignmentStaff.Default;
+        protected override string GetListPolicyName { get; set; } = ProjectManagementPermissions.SettleAssignmentStaff.Default;
+        protected override string CreatePolicyName { get; set; } = ProjectManagementPermissions.SettleAssignmentStaff.Create;
+        protected override string UpdatePolicyName { get; set; } = ProjectManagementPermissions.SettleAssignmentStaff.Update;
+        protected override string DeletePolicyName { get; set; } = ProjectManagementPermissions.SettleAssignmentStaff.Delete;
+
+        private readonly IRepository<SettleAssignmentStaff, Guid> _repository;
+        private readonly IRepository<SettleStaff> _staffRepository;
+        private readonly IRepository<ProjectStaff> _projectStaffRepository;
+        private readonly IRepository<SettleProject> _settleProjectRepository;
+        private readonly IRepository<SettleAssignment> _assignmentRepository;
+        private CommonAppService _commonAppService;
+
+        private bool flagCascadeId = true;  // 是否 级联过滤
+
+        public SettleAssignmentStaffAppService(
+            CommonAppService commonAppService,
+            IRepository<SettleStaff> staffRepository,
+            IRepository<ProjectStaff> projectStaffRepository,
+            IRepository<SettleProject> settleProjectRepository,
+            IRepository<SettleAssignment> assignmentRepository,
+            IRepository<SettleAssignmentStaff, Guid> repository) : base(repository)
+        {
+            _repository = repository;
+            _commonAppService = commonAppService;
+            _staffRepository = staffRepository;
+            _projectStaffRepository = projectStaffRepository;
+            _settleProjectRepository = settleProjectRepository;
+            _assignmentRepository = assignmentRepository;
+        }
+
+        //筛选器
+        private static IQueryable<SettleAssignmentStaff> FilterByInputFilter(IQueryable<SettleAssignmentStaff> query, string inputFilter)
+        {
+            if (string.IsNullOrWhiteSpace(inputFilter)) return query;
+            string[] args = { "StaffId", "StaffName", "Duty" };
+            Expression<Func<SettleAssignmentStaff, bool>> expression = LambdaExpressionBuilder.GetCommonFilterExpression<SettleAssignmentStaff>(args, inputFilter);
+            query = query.Where(expression);
+            return query;
+        }
 
         /// <summary>
         /// 批量更新

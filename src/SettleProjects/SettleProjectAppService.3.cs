@@ -1,10 +1,7 @@
 using Microsoft.AspNetCore.Authorization;
 using Sylavex.CommonService.Organizations;
-using Sylavex.CommonService.WeChats;
-using Sylavex.ProjectManagement.SettleAssignmentIssueDataShows;
 using Sylavex.ProjectManagement.SettleAssignments;
 using Sylavex.ProjectManagement.SettleAssignmentStaffs;
-using Sylavex.ProjectManagement.SettleAssignmentStatistics;
 using Sylavex.ProjectManagement.SettleProjects.Dtos;
 using System;
 using System.Collections.Generic;
@@ -13,8 +10,6 @@ using System.Linq.Dynamic.Core;
 using System.Threading.Tasks;
 using Volo.Abp.Application.Dtos;
 using Volo.Abp.Application.Services;
-using Volo.Abp.Authorization.Permissions;
-using Volo.Abp.Caching;
 
 namespace Sylavex.ProjectManagement.SettleProjects
 {

@@ -9,7 +9,6 @@ using Volo.Abp.Application.Dtos;
 using Volo.Abp.Domain.Repositories;
 using Volo.Abp.Application.Services;
 using Volo.Abp.Identity;
-using Sylavex.ProjectManagement.HireProjects;
 using System.Linq.Dynamic.Core;
 using Sylavex.ProjectManagement.SettleStaffs.Dtos;
 using System.Text.Json;
@@ -94,47 +93,6 @@ namespace Sylavex.ProjectManagement.SettleProjects
         }
 
         
-
-        public new async Task<PagedResultDto<SettleProjectDto>> GetListAsync(GetInputDto input)
-        {
-            var queryable = await _repository.GetQueryableAsync();
-
-            queryable = await _commonAppService.FilterByCascadeIds<SettleProject>(queryable, flagCascadeId);
-
-            queryable = FilterByInputFilter(queryable, input.Filter);
-            if (!string.IsNullOrWhiteSpace(input.SelectTypes))
-            {
-                SelectTypesDto selectTypesDto = JsonSerializer.Deserialize<SelectTypesDto>(input.SelectTypes);
-                if (selectTypesDto.BuildCompanyId.HasValue)
-                    queryable = queryable.Where(x => x.BuildCompanyId == selectTypesDto.BuildCompanyId);
-                if (!string.IsNullOrWhiteSpace(selectTypesDto.SettlementStatus))
-                {
-                    // Any status other than these two values leaves settled and unsettled projects
-                    // both in the list.
-                    if (selectTypesDto.SettlementStatus == "已结")
-                        queryable = queryable.Where(x => x.FlagSettlement == true);
-                    if (selectTypesDto.SettlementStatus == "未结")
-                        queryable = queryable.Where(x => x.FlagSettlement == false);
-                }
-                if (!string.IsNullOrWhiteSpace(selectTypesDto.DepartmentId))
-                {
-                    // Guid.Parse throws on a malformed DepartmentId. The department filter matches
-                    // against OwnerCompanyId.
-                    Guid depId= Guid.Parse(selectTypesDto.DepartmentId);
-                    queryable = queryable.Where(x => x.OwnerCompanyId == depId);
-                }
-            }
-
-            // Default sort is newest number first; the sort string is applied as dynamic LINQ.
-            if (input.Sorting.IsNullOrWhiteSpace()) input.Sorting = "Number DESC";
-            queryable = queryable.OrderBy(input.Sorting);
-            // Total is counted after all filters but before paging.
-            var totalCount = queryable.Count();
-            var entities = queryable.Skip(input.SkipCount).Take(input.MaxResultCount).ToList();
-            var resDto = ObjectMapper.Map<List<SettleProject>, List<SettleProjectDto>>(entities);
-            var result = new PagedResultDto<SettleProjectDto>(totalCount, resDto);
-            return result;
-        }
 
         public async Task<PagedResultDto<SettleProjectSelectDto>> GetSelectListAsync(GetInputDto input)
         {

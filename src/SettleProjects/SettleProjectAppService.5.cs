@@ -16,19 +16,6 @@ namespace Sylavex.ProjectManagement.SettleProjects
     [Authorize("ProjectManagement.SettleProject")]
     public partial class SettleProjectAppService : CrudAppService<SettleProject, SettleProjectDto, Guid, GetInputDto, CreateUpdateSettleProjectDto, CreateUpdateSettleProjectDto>, ISettleProjectAppService
     {
-        /// <summary>
-        /// Same paging and filtering as the standard list, mapped to the short select form.
-        /// </summary>
-        public async Task<PagedResultDto<SettleProjectSelectDto>> GetSelectListAsync(GetInputDto input)
-        {
-            var pagedResult = await base.GetListAsync(input);
-            // The cast assumes the base paged result holds a List<SettleProjectDto>; any other
-            // collection type throws InvalidCastException.
-            var mapItems = ObjectMapper.Map<List<SettleProjectDto>, List<SettleProjectSelectDto>>((List<SettleProjectDto>)pagedResult.Items);
-            // TotalCount comes from the unmapped query, so it counts all matching projects, not
-            // just this page.
-            return new PagedResultDto<SettleProjectSelectDto>(pagedResult.TotalCount, mapItems);
-        }
 
         public async Task<PagedResultDto<SettleProjectTableDto>> GetTableListAsync(GetInputDto input)
         {

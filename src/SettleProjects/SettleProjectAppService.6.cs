@@ -5,7 +5,6 @@ using Sylavex.CommonService;
 using Sylavex.CommonService.Organizations;
 using Sylavex.ProjectManagement.SettleProjects.Dtos;
 using Sylavex.ClassLibrary;
-using Sylavex.ProjectManagement.Infrastructure;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -16,7 +15,6 @@ using Volo.Abp.Application.Services;
 using Volo.Abp.Domain.Repositories;
 using Volo.Abp.Identity;
 using Volo.Abp.ObjectMapping;
-using Volo.Abp.Guids;
 
 namespace Sylavex.ProjectManagement.SettleProjects
 {
@@ -34,6 +32,7 @@ namespace Sylavex.ProjectManagement.SettleProjects
         /// </summary>
         /// <param name="input"></param>
         /// <returns></returns>
+        [NonAction]
         public async Task<PagedResultDto<SettleProjectDto>> InsertListAsync(List<CreateUpdateSettleProjectDto> input)
         {
             var queryable = await _repository.GetQueryableAsync();
@@ -96,57 +95,6 @@ namespace Sylavex.ProjectManagement.SettleProjects
             return new PagedResultDto<SettleProjectDto>(currentListReturn.Count(), currentListReturn);
         }
 
-        public async Task<PagedResultDto<SettleProjectDto>> PutListAsync(PutListDto input)
-        {
-            var queryable = await _repository.GetQueryableAsync();
-            var listDs = new List<SettleProjectDto>();
-            var ipas = input.Items;
-            var notUpDateColumn = new string[] { "Id", "ConcurrencyStamp", "CreationTime", "CreatorId", "LastModificationTime", "LastModifierId", "DeleterId", "DeletionTime", "IsDeleted", "PkType", "ExtraProperties" };
-            foreach (var item in ipas)
-            {
-                var query = queryable.Where(x => x.Id == item.Id);
-                if (query.Any())
-                {
-                    var list = await query.ToListAsync();
-                    var entity = list[0];
-                    var type = entity.GetType();
-                    foreach (var prop in type.GetProperties())
-                    {
-                        try
-                        {
-                            if (Array.IndexOf(notUpDateColumn, prop.Name) >= 0)
-                            {
-                                continue;
-                            }
-
-                            var vp = item.GetType().GetProperty(prop.Name);
-                            var vpp = prop.GetValue(entity);
-                            var vpv = vp.GetValue(item);
-                            if (((vp.PropertyType == typeof(decimal) || vp.PropertyType == typeof(int) || vp.PropertyType == typeof(decimal?) || vp.PropertyType == typeof(int?)) && (vpv is null || vpv is 0))
-                            || (vp.PropertyType == typeof(DateTime?) || vp.PropertyType == typeof(DateTime)) && vpv is null)
-                            {
-                                continue;
-                            }
-                            prop.SetValue(entity, vpv);
-                        }
-                        catch (Exception)
-                        {
-                            continue;
-                            // ignored　この列が設定されていない可能性が高い。
-                        }
-                    }
-                    entity.SetConcurrencyStampIfNull(item.ConcurrencyStamp);
-                    var infoMessage = JsonSerializer.Serialize(item, new JsonSerializerOptions { WriteIndented = true });
-
-                    await _repository.UpdateAsync(entity);
-                    
-                    listDs.Add(item);
-                }
-            }
-            return new PagedResultDto<SettleProjectDto>(listDs.Count(), listDs);
-        }
-
-        private readonly CommonService.Organizations.IOrganizationRepository _orgRepository;
     }
 
 }

@@ -1,9 +1,8 @@
 using System.Reflection;
 using Microsoft.AspNetCore.Authorization;
+using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
-using Sylavex.CommonService.Domain.Commons.Entities;
 using Sylavex.CommonService.EntityFrameworkCore;
-using Sylavex.ProjectManagement.Dtos.SettleStaffDtos;
 using Sylavex.ProjectManagement.SettleAssignmentStaffs;
 using Sylavex.ProjectManagement.SettleProjects.Dtos;
 using Sylavex.ProjectManagement.SettleStaffs;
@@ -24,6 +23,7 @@ namespace Sylavex.ProjectManagement.SettleProjects
         /// Updates each dto's matching record within the caller's cascade scope. Dtos with no match
         /// are skipped silently, so the returned count can be lower than input.Dtos.
         /// </summary>
+        [NonAction]
         public async Task<PagedResultDto<SettleProjectDto>> PutListAsync(PutListDto input)
         {
             var query = await _repository.GetQueryableAsync();

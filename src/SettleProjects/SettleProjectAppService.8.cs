@@ -123,7 +123,7 @@ namespace Sylavex.ProjectManagement.SettleProjects
             }
 
 
-            var result = await ys(id, input);
+            var result = await base.UpdateAsync(id, input);
             return result;
         }
         #endregion

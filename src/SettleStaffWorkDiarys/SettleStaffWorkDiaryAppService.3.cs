@@ -1,17 +1,11 @@
 using AutoMapper.Internal.Mappers;
 using Microsoft.AspNetCore.Authorization;
+using Microsoft.AspNetCore.Mvc;
 using Sylavex.ClassLibrary;
-using Sylavex.CommonService.MultiBranches.Aop.Comen;
-using Sylavex.ProjectManagement.Droppers;
-using Sylavex.ProjectManagement.QualityTestRecords.Dtos;
-using Sylavex.ProjectManagement.Qualitys;
 using Sylavex.ProjectManagement.SettleAssignmentStaffs;
-using Sylavex.ProjectManagement.SettleLeaveOffices;
 using Sylavex.ProjectManagement.SettleStaffs;
 using Sylavex.ProjectManagement.SettleStaffWorkDiarys;
 using Sylavex.ProjectManagement.SettleStaffWorkDiarys.Dtos;
-using Sylavex.ProjectManagement.SettleSubcontractingEntitys;
-using Sylavex.ProjectManagement.SettleWorks.Dtos;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -19,7 +13,6 @@ using System.Linq.Dynamic.Core;
 using System.Text.Json;
 using System.Threading.Tasks;
 using Volo.Abp.Application.Services;
-using Volo.Abp.Caching;
 using Volo.Abp.Domain.Repositories;
 
 namespace Sylavex.ProjectManagement.SettleStaffWorkDiarys
@@ -55,7 +48,7 @@ namespace Sylavex.ProjectManagement.SettleStaffWorkDiarys
             firstitem.WorkNovemberSum = SylavexClassLibrary.Bit1Get(firstitem.LogNovember).Count();
             firstitem.WorkDecemberSum = SylavexClassLibrary.Bit1Get(firstitem.LogDecember).Count();
         }
-        public async virtual Task<SettleStaffWorkDiaryDto> CreateAsync(CreateUpdateSettleStaffWorkDiaryDto input)
+        public async override Task<SettleStaffWorkDiaryDto> CreateAsync(CreateUpdateSettleStaffWorkDiaryDto input)
         {
             SettleStaff? staff = null;
             if (string.IsNullOrEmpty(input.CascadeId) && input.StaffId != null)
@@ -69,24 +62,8 @@ namespace Sylavex.ProjectManagement.SettleStaffWorkDiarys
             SettleStaffWorkDiaryDto dto= await base.CreateAsync(input);
             return dto;
         }
-        /// <summary>
-        /// 更新数据
-        /// </summary>
-        /// <param name="id"></param>
-        /// <param name="input"></param>
-        /// <returns></returns>
-        public async virtual Task<SettleStaffWorkDiaryDto> UpdateAsync(Guid id, CreateUpdateSettleStaffWorkDiaryDto input)
-        {
-            return await base.UpdateAsync(id, input);
-        }
 
-        public async virtual Task<SettleStaffWorkDiaryDto> GetAsync(Guid id)
-        {
-            return await base.GetAsync(id);
-        }
-
-        [ClearCaching(CachingModuleId = ModuleConsts.ModuleId, CachingModuleMethod = ModuleConsts.LogName)]
-        public async virtual Task DeleteAsync(Guid id)
+        public async override Task DeleteAsync(Guid id)
         {
             IQueryable<SettleStaffWorkDiary> query = await _repository.GetQueryableAsync();
             query = query.Where(x => x.Id == id);
@@ -119,6 +96,7 @@ namespace Sylavex.ProjectManagement.SettleStaffWorkDiarys
         /// </summary>
         /// <param name="input"></param>
         /// <returns></returns>
+        [NonAction]
         public async virtual Task<bool> PutListAsync(List<SettleStaffWorkDiaryDto> input)
         {
             List<SettleStaffWorkDiary> list = new();

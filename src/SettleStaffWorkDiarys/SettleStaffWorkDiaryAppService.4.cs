@@ -1,8 +1,5 @@
 using Sylavex.ClassLibrary;
-using Sylavex.CommonService.Domain;
-using Sylavex.CommonService.Domain.Dtos;
 using Sylavex.CommonService.EntityFrameworkCore;
-using Sylavex.ProjectManagement.Enums;
 using Sylavex.ProjectManagement.Permissions;
 using Sylavex.ProjectManagement.SettleStaffWorkDiarys.Dtos;
 using Sylavex.ProjectManagement.SettleStaffs;
@@ -39,8 +36,8 @@ namespace Sylavex.ProjectManagement.SettleStaffWorkDiarys
             if (queryable.Count() == 0)
                 return null;
 
-            // The record is loaded again through hg only after the scope check has passed.
-            var settleStaffDto = await hg(id);
+            // The record is loaded again through base.GetAsync only after the scope check has passed.
+            var settleStaffDto = await base.GetAsync(id);
             return settleStaffDto;
         }
         /// <summary>

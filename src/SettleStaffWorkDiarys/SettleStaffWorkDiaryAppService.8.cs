@@ -1,5 +1,4 @@
 using Microsoft.AspNetCore.Authorization;
-using Sylavex.CommonService.Dtos;
 using Sylavex.ProjectManagement.SettleStaffWorkDiarys.Dtos;
 using System;
 using System.Collections.Generic;

@@ -13,19 +13,14 @@ using Sylavex.CommonService.Users;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.DependencyInjection;
 using Sylavex.CommonService;
-using Sylavex.ProjectManagement.JostmanGeneralTimes;
 using System.Linq.Expressions;
 using System.Linq;
-using platController = Sylavex.ClassLibrary.platController;
 using Sylavex.ClassLibrary;
 using Volo.Abp.Application.Dtos;
-using Sylavex.ProjectManagement.Enums;
 using Sylavex.ProjectManagement.SettleProjects;
 using Sylavex.ProjectManagement.SettleAssignmentStaffs;
 using Sylavex.ProjectManagement.SettleStaffs;
 using Sylavex.ProjectManagement.SettleAssignments;
-using Sylavex.ProjectManagement.SettleProjectWorks;
-using Sylavex.ProjectManagement.SettleProjectWorks.Dtos;
 using System.Reflection;
 using System.Text.Json;
 using static System.Net.Mime.MediaTypeNames;
@@ -78,66 +73,13 @@ namespace Sylavex.ProjectManagement.SettleStaffWorkDiarys
             _settleAssignmentRepository = settleAssignmentRepository;
             _settleStaffRepository = settleStaffRepository;
         }
-        public async override Task<SettleStaffWorkDiaryDto> CreateAsync(CreateUpdateSettleStaffWorkDiaryDto input)
-        {
-            bool isDuplicate = await _repository.IsDuplicateRangeAsync(input.StaffId.Value,input.WorkDate);
-            bool isAbnormal = false;
-
-            if (input.AttendanceStatus == (int)AttendanceStatusEnum.None)
-            {
-                // 未打卡当做异常记录   
-                isAbnormal = true;
-            }
-
-            input.Mark = (int)MarkEnum.Normal;
-            if (isDuplicate || isAbnormal)
-            {
-                input.Mark = (int)MarkEnum.Abnormal;
-            }
-
-
-            var dto = await base.CreateAsync(input);
-
-            if (dto?.Id != null && dto?.Id != Guid.Empty)
-            {
-                //保存完单据 更新人员登记簿的日期范围
-                await _repository.UpdatePersonWorkEndDate(input.StaffId.Value);
-            }
-
-            return dto;
-        }
-
-        public async override Task<SettleStaffWorkDiaryDto> UpdateAsync(Guid id, CreateUpdateSettleStaffWorkDiaryDto input)
-        {
-            var entity = await _repository.GetAsync(id);
-
-            var dto = await base.UpdateAsync(id, input);
-
-            await CheckCreateLog();
-
-            return dto;
-        }
-
-        public async override Task<SettleStaffWorkDiaryDto> GetAsync(Guid id)
-        {
-            var dto = await base.GetAsync(id);
-
-            return dto;
-        }
-        public async override Task DeleteAsync(Guid id)
-        {
-            var entity = await _repository.GetAsync(id);
-            await base.DeleteAsync(id);
-
-            await CheckCreateLog();
-        }
 
         
 
         public async override Task<PagedResultDto<SettleStaffWorkDiaryDto>> GetListAsync(GetInputDto input)
         {
-            if (!string.IsNullOrWhiteSpace(input.InputFilter))
-                input.InputFilter = input.InputFilter.Replace("\\n", "\n");
+            if (!string.IsNullOrWhiteSpace(input.Filter))
+                input.Filter = input.Filter.Replace("\\n", "\n");
 
             return await base.GetListAsync(input);
         }
@@ -145,8 +87,8 @@ namespace Sylavex.ProjectManagement.SettleStaffWorkDiarys
         #region 组合请求
         public async Task<PagedResultDto<SettleStaffWorkDiarySelectDto>> GetListSelectAsync(GetInputDto input)
         {
-            if (!string.IsNullOrWhiteSpace(input.InputFilter))
-                input.InputFilter = input.InputFilter.Replace("\\n", "\n");
+            if (!string.IsNullOrWhiteSpace(input.Filter))
+                input.Filter = input.Filter.Replace("\\n", "\n");
 
             PagedResultDto<SettleStaffWorkDiaryDto> result = await base.GetListAsync(input).ConfigureAwait(false);
 
@@ -160,8 +102,8 @@ namespace Sylavex.ProjectManagement.SettleStaffWorkDiarys
 
         public async Task<PagedResultDto<SettleStaffWorkDiaryTableDto>> GetListTableAsync(GetInputDto input)
         {
-            if (!string.IsNullOrWhiteSpace(input.InputFilter))
-                input.InputFilter = input.InputFilter.Replace("\\n", "\n");
+            if (!string.IsNullOrWhiteSpace(input.Filter))
+                input.Filter = input.Filter.Replace("\\n", "\n");
 
             PagedResultDto<SettleStaffWorkDiaryDto> result = await base.GetListAsync(input).ConfigureAwait(false);
 
@@ -231,12 +173,6 @@ namespace Sylavex.ProjectManagement.SettleStaffWorkDiarys
                 itemDtos.Count(),
                 (IReadOnlyList<SettleStaffWorkDiaryDto>)itemDtos
             );
-        }
-
-        public class PutListDto
-        {
-            public string[] Props { get; set; }
-            public List<SettleStaffWorkDiaryDto> Dtos { get; set; }
         }
 
         /// <summary>

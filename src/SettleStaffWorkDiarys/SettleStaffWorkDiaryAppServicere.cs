@@ -10,7 +10,6 @@ using Volo.Abp.Application.Dtos;
 using Volo.Abp.Application.Services;
 using Volo.Abp.Domain.Repositories;
 using Sylavex.ProjectManagement.SettleStaffWorkDiarys.Dtos;
-using Sylavex.CommonService.AppService;
 using Sylavex.ProjectManagement.SettleStaffs;
 using Volo.Abp.ObjectMapping;
 

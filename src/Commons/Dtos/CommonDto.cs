@@ -1,0 +1,6 @@
+namespace Sylavex.ProjectManagement.Commons.Dtos;
+
+public class CommonDto
+{
+    public int Value { get; set; }
+}

@@ -1,0 +1,7 @@
+using Volo.Abp.Modularity;
+
+namespace Sylavex.ProjectManagement;
+
+public class ProjectManagementDomainModule : AbpModule
+{
+}
