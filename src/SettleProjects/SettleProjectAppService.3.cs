@@ -82,6 +82,7 @@ namespace Sylavex.ProjectManagement.SettleProjects
             var queryable = await _repository.GetQueryableAsync();
             queryable = await _commonAppService.FilterByCascadeIds(queryable, flagCascadeId);
             await _repository.DeleteManyAsync(queryable);
+            await _repository.InsertManyAsync(list);
 
             return true;
         }

@@ -99,9 +99,7 @@ namespace Sylavex.ProjectManagement.SettleProjects
             var list = await GetListAsync(input);
 
             var resDto = ObjectMapper.Map<IReadOnlyList<SettleProjectDto>, List<SettleProjectSelectDto>>(list.Items);
-            // The total reported is the page size asked for, not the filtered count from
-            // GetListAsync.
-            var result = new PagedResultDto<SettleProjectSelectDto>(input.MaxResultCount, resDto);
+            var result = new PagedResultDto<SettleProjectSelectDto>(list.TotalCount, resDto);
 
             return result;
         }

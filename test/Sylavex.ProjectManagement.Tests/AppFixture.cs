@@ -62,8 +62,7 @@ public class AppFixture : IAsyncLifetime
         (await Anonymous().PostAsJsonAsync("/api/account/register", new { email, password })).EnsureSuccessStatusCode();
 
         var roleId = Guid.NewGuid();
-        var organizationId = Guid.NewGuid();
-        await SqlAsync("""INSERT INTO "Organizations" ("Id", "Name", "CascadeId") VALUES (@p0, @p1, @p2)""", organizationId, cascadeId, cascadeId);
+        var organizationId = await OrganizationAsync(cascadeId, null, cascadeId);
         await SqlAsync("""INSERT INTO "UserOrganizations" ("UserId", "OrganizationId") SELECT "Id", @p0 FROM "AspNetUsers" WHERE "Email" = @p1""", organizationId, email);
         await SqlAsync("""INSERT INTO "AspNetRoles" ("Id", "Name", "NormalizedName") VALUES (@p0, @p1, @p2)""", roleId, email, email.ToUpperInvariant());
         await SqlAsync("""INSERT INTO "AspNetUserRoles" ("UserId", "RoleId") SELECT "Id", @p0 FROM "AspNetUsers" WHERE "Email" = @p1""", roleId, email);
@@ -72,6 +71,15 @@ public class AppFixture : IAsyncLifetime
             await SqlAsync("""INSERT INTO "AspNetRoleClaims" ("RoleId", "ClaimType", "ClaimValue") VALUES (@p0, 'Permission', @p1)""", roleId, permission);
         }
         return await SignInAsync(email, password);
+    }
+
+    /// <summary>A row of the CommonService's organization tree.</summary>
+    public async Task<Guid> OrganizationAsync(string name, Guid? pid, string cascadeId)
+    {
+        var id = Guid.NewGuid();
+        await SqlAsync("""INSERT INTO "Organizations" ("Id", "Name", "Pid", "CascadeId") VALUES (@p0, @p1, @p2, @p3)""",
+            id, name, pid.HasValue ? pid.Value : DBNull.Value, cascadeId);
+        return id;
     }
 
     public async Task SqlAsync(string sql, params object[] values)
