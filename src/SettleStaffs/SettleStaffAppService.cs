@@ -422,9 +422,8 @@ namespace Sylavex.ProjectManagement.SettleStaffs
         #region 指派成员
 
         [Authorize("ProjectManagement.SettleStaff.Create")]
-        public async Task<PagedResultDto<SettleStaffDto>> PostStaffList()
+        public async Task<PagedResultDto<SettleStaffDto>> PostStaffList(List<string> input)
         {
-            var input = new List<string>();
             var query = (await _repository.GetQueryableAsync()).ToList();
             var dtos = new List<CreateUpdateSettleStaffDto>();
             foreach (var staffName in input)
