@@ -1,4 +1,5 @@
 using System.Net;
+using System.Net.Http.Json;
 using Sylavex.ProjectManagement.SettleCompanys;
 using Sylavex.ProjectManagement.SettleCompanys.Dtos;
 using Volo.Abp.Application.Dtos;
@@ -27,13 +28,11 @@ public class SettleCompanyTests(AppFixture app)
         var reader = await app.OrganizationUserAsync(".", "ProjectManagement.SettleCompany");
         Assert.Equal("Changed", (await reader.GetAsync<SettleCompanyDto>($"{Api}/{company.Id}")).Name);
         Assert.Equal(HttpStatusCode.Forbidden, (await reader.DeleteAsync($"{Api}/{company.Id}")).StatusCode);
-        Assert.Equal(HttpStatusCode.Forbidden, (await reader.PostAsync(Api, JsonContent(new CreateUpdateSettleCompanyDto()))).StatusCode);
+        Assert.Equal(HttpStatusCode.Forbidden, (await reader.PostAsJsonAsync(Api, new CreateUpdateSettleCompanyDto())).StatusCode);
 
         (await Admin.DeleteAsync($"{Api}/{company.Id}")).EnsureSuccessStatusCode();
         Assert.Equal(HttpStatusCode.NotFound, (await Admin.GetAsync($"{Api}/{company.Id}")).StatusCode);
     }
-
-    private static HttpContent JsonContent(object body) => System.Net.Http.Json.JsonContent.Create(body);
 
     [Fact]
     public async Task List_filters_by_cascade_and_number_or_name_and_orders_by_number_descending()
