@@ -34,10 +34,8 @@ namespace Sylavex.ProjectManagement.SettleStaffWorkDiarys
 
                 foreach (var item in groupItem)
                 {
-                    // Lookup is by StaffId only, so a staff member's records across several years
-                    // all accumulate into the first dto, whose Year is taken from the earliest
-                    // record.
-                    var dto = allList.FirstOrDefault(x => x.StaffId == item.StaffId);
+                    // One dto per staff member and year, as in SaveByProject.
+                    var dto = allList.FirstOrDefault(x => x.StaffId == item.StaffId && x.Year == item.Year);
                     if (dto is null)
                     {
                         dto = new CreateUpdateSettleStaffWorkDiaryDto { StaffId = item.StaffId, StaffName = item.StaffName, Year = item.Year };

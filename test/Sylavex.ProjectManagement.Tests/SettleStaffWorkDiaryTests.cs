@@ -152,8 +152,8 @@ public class SettleStaffWorkDiaryTests(AppFixture app)
 
         var (other, fresh) = await BookedAsync();
         Assert.True(await Admin.PostAsync<bool>($"{Api}/settle-calculate?projectId={other.ProjectId}"));
-        // Folded by staff alone: one diary takes the months of both years.
-        Assert.Equal([(0b0111, 1, 1)], (await DiariesAsync(fresh)).Select(x => (x.LogMarch, x.WorkJanuarySum, x.WorkDecemberSum)));
+        Assert.Equal([(2025, 0, 1, 0), (2026, 0b0111, 0, 1)],
+            (await DiariesAsync(fresh)).Select(x => (x.Year, x.LogMarch, x.WorkJanuarySum, x.WorkDecemberSum)));
     }
 
     [Fact]
