@@ -70,6 +70,9 @@ namespace Sylavex.ProjectManagement.SettleStaffWorkDiarys
                     var firstitem = ObjectMapper.Map<CreateUpdateSettleStaffWorkDiaryDto, SettleStaffWorkDiary>(dto);
                     StaffLogicOr(firstitem, result);
                     var dtoResult = ObjectMapper.Map<SettleStaffWorkDiary, CreateUpdateSettleStaffWorkDiaryDto>(firstitem);
+                    // The stored log keeps its cascade id and company.
+                    dtoResult.CascadeId = result.CascadeId;
+                    dtoResult.CompanyId = result.CompanyId;
                     // This maps onto the tracked entity, and the change is persisted only when the
                     // unit of work saves it; putDtos is never filled or sent.
                     ObjectMapper.Map(dtoResult, result);

@@ -63,6 +63,9 @@ namespace Sylavex.ProjectManagement.SettleStaffWorkDiarys
                     // it, then copied back onto the tracked entity.
                     StaffLogicOr(diary, sharpenWorkDiary);
                     var updateDto = ObjectMapper.Map<SettleStaffWorkDiary, CreateUpdateSettleStaffWorkDiaryDto>(diary);
+                    // The stored diary keeps its cascade id and company.
+                    updateDto.CascadeId = sharpenWorkDiary.CascadeId;
+                    updateDto.CompanyId = sharpenWorkDiary.CompanyId;
                     ObjectMapper.Map(updateDto, sharpenWorkDiary);
                 }
             }

@@ -157,6 +157,24 @@ public class SettleStaffWorkDiaryTests(AppFixture app)
     }
 
     [Fact]
+    public async Task Folding_into_a_stored_diary_keeps_its_cascade_id_and_company()
+    {
+        foreach (var route in new[] { "save-by-project", "settle-calculate" })
+        {
+            var company = Guid.NewGuid();
+            var (assignment, staff) = await BookedAsync();
+            await Admin.PostAsync<SettleStaffWorkDiaryDto>(Api, new CreateUpdateSettleStaffWorkDiaryDto
+            {
+                StaffId = staff.Id, StaffName = staff.Name, CompanyId = company, Year = 2026, CascadeId = ".kept.", LogMarch = 0b1000,
+            });
+
+            Assert.True(await Admin.PostAsync<bool>($"{Api}/{route}?projectId={assignment.ProjectId}"));
+            var stored = (await DiariesAsync(staff)).Single(x => x.Year == 2026);
+            Assert.Equal((0b1111, ".kept.", (Guid?)company), (stored.LogMarch, stored.CascadeId, stored.CompanyId));
+        }
+    }
+
+    [Fact]
     public async Task A_company_year_is_rebuilt_for_each_of_its_staff()
     {
         var company = Guid.NewGuid();
