@@ -133,9 +133,9 @@ namespace Sylavex.ProjectManagement.SettleStaffWorkDiarys
             foreach (var dto in workDiaryDtos)
             {
                 // Runs one query per row of the page, against staffQueryable as filtered by
-                // company; a diary whose staff is filtered out or missing gives null and the next
-                // line throws.
+                // company; a diary whose staff is filtered out or missing keeps these fields empty.
                 var staff = staffQueryable.FirstOrDefault(x => x.Id == dto.StaffId);
+                if (staff == null) continue;
                 dto.TitleLevel = staff.TitleLevel;
                 dto.Department = staff.Department;
                 dto.FlagWorking = staff.FlagWorking;

@@ -93,6 +93,21 @@ public class SettleStaffWorkDiaryTests(AppFixture app)
     }
 
     [Fact]
+    public async Task WorkDiaries_give_the_page_when_a_diary_has_no_staff_row_in_the_staff_query()
+    {
+        var company = Guid.NewGuid();
+        var staff = await Admin.StaffAsync(Unique("Here"), "中级", company);
+        var moved = await Admin.StaffAsync(Unique("Moved"));
+        var here = await Admin.PostAsync<SettleStaffWorkDiaryDto>(Api, new CreateUpdateSettleStaffWorkDiaryDto { StaffId = staff.Id, CompanyId = company, Year = 2026 });
+        var left = await Admin.PostAsync<SettleStaffWorkDiaryDto>(Api, new CreateUpdateSettleStaffWorkDiaryDto { StaffId = moved.Id, CompanyId = company, Year = 2026 });
+
+        var page = await Admin.GetAsync<PagedResultDto<SettleStaffWorkDiaryDto>>(
+            $"{Api}/work-diaries?MaxResultCount=1000&SelectTypes={Uri.EscapeDataString($$"""{"CompanyId":"{{company}}"}""")}");
+        Assert.Equal([(here.Id, "中级", true), (left.Id, null, false)],
+            page.Items.OrderBy(x => x.Id == left.Id).Select(x => (x.Id, x.TitleLevel, x.FlagWorking)));
+    }
+
+    [Fact]
     public async Task Batch_create_update_and_delete_work_within_the_cascade()
     {
         var staff = await Admin.StaffAsync(Unique("Batch"));
