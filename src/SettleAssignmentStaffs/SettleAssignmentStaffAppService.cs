@@ -196,6 +196,7 @@ namespace Sylavex.ProjectManagement.SettleAssignmentStaffs
             {
                 nameList.Add(staffg.Key);
                 var staf = staffList.FirstOrDefault(x => x.Name == staffg.Key);
+                if (staf == null) continue;
                 foreach (var assignstaf in staffg)
                     assignstaf.StaffId = staf.Id;
             }

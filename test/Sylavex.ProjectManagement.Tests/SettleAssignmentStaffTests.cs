@@ -154,9 +154,14 @@ public class SettleAssignmentStaffTests(AppFixture app)
         var staff = await Admin.StaffAsync(Unique("NoId"));
         var assignment = await AssignmentAsync();
         var row = await Admin.PostAsync<SettleAssignmentStaffDto>(Api, new CreateUpdateSettleAssignmentStaffDto { ProjectId = assignment.ProjectId, StaffName = staff.Name, Year = 2026, Month = 1 });
+        var nobody = Unique("Nobody");
+        var unknown = await Admin.PostAsync<SettleAssignmentStaffDto>(Api, new CreateUpdateSettleAssignmentStaffDto { ProjectId = assignment.ProjectId, StaffName = nobody, Year = 2026, Month = 1 });
 
-        Assert.Contains(staff.Name, await Admin.GetAsync<List<string>>($"{Api}/staff-no-id"));
+        var names = await Admin.GetAsync<List<string>>($"{Api}/staff-no-id");
+        Assert.Contains(staff.Name, names);
+        Assert.Contains(nobody, names);
         Assert.Equal(staff.Id, (await RowAsync(row.Id)).StaffId);
+        Assert.Null((await RowAsync(unknown.Id)).StaffId);
     }
 
     [Fact]
