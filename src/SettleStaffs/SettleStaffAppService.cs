@@ -142,7 +142,7 @@ namespace Sylavex.ProjectManagement.SettleStaffs
 
             // 判断是否有关联业务数据
             var assignmentStaffQuery = await _settleAssignmentStaffsRepository.GetQueryableAsync();
-            assignmentStaffQuery = assignmentStaffQuery.Where(x => x.AssignmentId == id);
+            assignmentStaffQuery = assignmentStaffQuery.Where(x => x.StaffId == id);
 
             if (assignmentStaffQuery.Count() > 0) return;  // 业务数据跳出
 
@@ -273,7 +273,7 @@ namespace Sylavex.ProjectManagement.SettleStaffs
             foreach (var dto in input)
             {
 
-                var temp = dtos.Where(x => x.Name == dto.Name);
+                var temp = dtos.Where(x => x.Name == dto.Name && x.CompanyId == dto.CompanyId);
                 //本次提交出本次提交数据验重
                 if (!temp.Any())
                 {
@@ -406,7 +406,8 @@ namespace Sylavex.ProjectManagement.SettleStaffs
         public async Task<bool> DeleteList([FromBody] List<SettleStaffDto> input)
         {
             var items = ObjectMapper.Map<List<SettleStaffDto>, List<SettleStaff>>(input);
-            IQueryable<SettleStaff> query = items.AsQueryable();
+            var ids = items.Select(x => x.Id).ToList();
+            IQueryable<SettleStaff> query = (await _repository.GetQueryableAsync()).Where(x => ids.Contains(x.Id));
             query = await _commonAppService.FilterByCascadeIds(query, flagCascadeId);
             await _repository.DeleteManyAsync(query);
             return true;
@@ -492,10 +493,13 @@ namespace Sylavex.ProjectManagement.SettleStaffs
             // 转移项目指派表/项目经理授权表
             var assignmentStaffQuery = await _settleAssignmentStaffsRepository.GetQueryableAsync();
             assignmentStaffQuery = assignmentStaffQuery.Where(x => x.StaffId == mergeId);
-            foreach (var item in assignmentStaffQuery)
+            var items = assignmentStaffQuery.ToList();
+            foreach (var item in items)
             {
                 item.StaffId = staffId;
             }
+            // 先保存转移，删除时按库中数据检查关联业务
+            await _settleAssignmentStaffsRepository.UpdateManyAsync(items);
 
             // 清除员工
             await DeleteAsync(merge.Id);

@@ -89,9 +89,10 @@ public class SettleStaffTests(AppFixture app)
             new() { Name = one, CompanyId = company },
             new() { Name = existing.Name, CompanyId = company },
             new() { Name = two, CompanyId = company, Department = "Nowhere" },
+            new() { Name = one, CompanyId = Guid.NewGuid() },
         })).Items;
 
-        Assert.Equal([one, two], posted.Select(x => x.Name));
+        Assert.Equal([one, two, one], posted.Select(x => x.Name));
         Assert.Equal((department, ".post.dept."), (posted[0].DepartmentId, posted[0].CascadeId));
         Assert.Equal(("Nowhere-", ".post."), (posted[1].Department, posted[1].CascadeId));
     }
@@ -123,6 +124,7 @@ public class SettleStaffTests(AppFixture app)
         var mine = await StaffAsync(new() { Name = Unique("Del"), CascadeId = cascade });
         var other = await StaffAsync(new() { Name = Unique("Del"), CascadeId = ".other." });
         var user = await app.OrganizationUserAsync(cascade, Permissions);
+        other.CascadeId = cascade; // the body's cascade id is not the stored one
 
         Assert.True(await user.DeleteAsync<bool>($"{Api}/list", new[] { mine, other }));
         Assert.Null(await Admin.GetAsync<SettleStaffDto>($"{Api}/{mine.Id}"));
@@ -159,6 +161,8 @@ public class SettleStaffTests(AppFixture app)
         var elsewhere = await Admin.StaffAsync(Unique("Elsewhere"));
         var assignment = await Admin.AssignmentAsync((await Admin.ProjectAsync(new CreateUpdateSettleProjectDto { Number = Unique("MS") })).Id);
         var row = await Admin.BookAsync(assignment, merged, 2026, 2, 1);
+        (await Admin.DeleteAsync($"{Api}/{merged.Id}")).EnsureSuccessStatusCode();
+        Assert.Equal(merged.Name, (await Admin.GetAsync<SettleStaffDto>($"{Api}/{merged.Id}")).Name); // booked staff are kept
 
         Assert.False(await Admin.DeleteAsync<bool>($"{Api}/merge-staff?staffId={kept.Id}&mergeId={elsewhere.Id}"));
         Assert.False(await Admin.DeleteAsync<bool>($"{Api}/merge-staff?staffId={kept.Id}&mergeId={Guid.NewGuid()}"));
