@@ -135,9 +135,8 @@ public class CommonAppService : ProjectManagementAppService, ICommonAppService
     /// </summary>
     public async Task<bool> GetProjectSettleStatus(Guid? id)
     {
-        // GetAsync throws when no project matches, so a missing id ends in an exception rather
-        // than false.
-        var project = await _settleProjectRepository.GetAsync(x => x.Id == id).ConfigureAwait(false);
+        // A missing id or project is not settled.
+        var project = await _settleProjectRepository.FirstOrDefaultAsync(x => x.Id == id).ConfigureAwait(false);
         if (project != null && project.FlagSettlement)
             return true;
         return false;

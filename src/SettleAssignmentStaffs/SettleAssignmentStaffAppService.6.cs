@@ -32,7 +32,8 @@ namespace Sylavex.ProjectManagement.SettleAssignmentStaffs
         {
 
             // The project is taken from the first item only, so every item in the batch is treated
-            // as belonging to that project; an empty list is not handled.
+            // as belonging to that project; an empty list gives an empty result.
+            if (input.Count == 0) return new PagedResultDto<SettleAssignmentStaffDto>();
             var project = (await _settleProjectRepository.GetQueryableAsync()).FirstOrDefault(x => x.Id == input[0].ProjectId);
             if (project == null) return null;
             var isDone = await _commonAppService.GetProjectSettleStatus(project.Id);
@@ -93,6 +94,7 @@ namespace Sylavex.ProjectManagement.SettleAssignmentStaffs
             
 
             var list = await _repository.GetQueryableAsync();
+            list = await _commonAppService.FilterByCascadeIds(list, flagCascadeId);
             var isTrue = false;
 
             foreach (var dto in input.Dtos)
@@ -100,6 +102,8 @@ namespace Sylavex.ProjectManagement.SettleAssignmentStaffs
                 var temp = list.FirstOrDefault(x => x.Id == dto.Id);
                 // Ids that are not found are skipped silently.
                 if (temp == null) continue;
+                // A settled project keeps its records unchanged.
+                if (await _commonAppService.GetProjectSettleStatus(temp.ProjectId)) continue;
                 foreach (var name in names)
                 {
                     if (name == "StaffName")
@@ -130,9 +134,9 @@ namespace Sylavex.ProjectManagement.SettleAssignmentStaffs
                                 if (dto.StaffId == null)
                                 {
                                     // With no StaffId, staff are looked up by name alone, with no
-                                    // company filter; GetAsync expects a match to exist.
-                                    var staff = await _staffRepository.GetAsync(x => x.Name == temp.StaffName);
-                                    dto.StaffId = staff.Id;
+                                    // company filter; only a name held by one staff member gives an id.
+                                    var staff = await _staffRepository.GetListAsync(x => x.Name == temp.StaffName);
+                                    if (staff.Count == 1) dto.StaffId = staff[0].Id;
                                 }
                                 // A changed Cost adds the entity here and again below, so the same
                                 // entity can appear twice in the update list.

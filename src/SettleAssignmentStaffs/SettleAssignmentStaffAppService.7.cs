@@ -125,12 +125,13 @@ namespace Sylavex.ProjectManagement.SettleAssignmentStaffs
             }
             var current = queryable.FirstOrDefault(x => x.Id == id);
 
-            // Checks only the stored project, not input's project.
+            // Checks the stored project, then the project the record moves to.
             var ProjectSettleState = await _commonAppService.GetProjectSettleStatus(current.ProjectId);
             if (ProjectSettleState)
             {
                 return null;
             }
+            if (await _commonAppService.GetProjectSettleStatus(input.ProjectId)) return null;
           var dto=        await base.UpdateAsync(id, input);
 
             return dto;

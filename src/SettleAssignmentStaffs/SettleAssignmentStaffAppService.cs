@@ -90,7 +90,7 @@ namespace Sylavex.ProjectManagement.SettleAssignmentStaffs
             query = await _commonAppService.FilterByCascadeIds(query, flagCascadeId).ConfigureAwait(false);
             
             //判断是否已结算或归档
-            bool flagSettle = await _commonAppService.GetProjectSettleStatus(dtos.FirstOrDefault().ProjectId).ConfigureAwait(false);
+            bool flagSettle = await _commonAppService.GetProjectSettleStatus(dtos.FirstOrDefault()?.ProjectId).ConfigureAwait(false);
             if (flagSettle)
                 return null;
 
@@ -101,6 +101,7 @@ namespace Sylavex.ProjectManagement.SettleAssignmentStaffs
                 foreach (var item in dtos)
                 {
                     var select = query.FirstOrDefault(x => x.Id == item.Id);
+                    if (select != null && await _commonAppService.GetProjectSettleStatus(select.ProjectId).ConfigureAwait(false)) continue;
                     if (select != null)
                     {
                         changeList.Add(select);
@@ -123,6 +124,7 @@ namespace Sylavex.ProjectManagement.SettleAssignmentStaffs
                 foreach (var dto in dtos)
                 {
                     var change = query.FirstOrDefault(x => x.Id == dto.Id);
+                    if (change != null && await _commonAppService.GetProjectSettleStatus(change.ProjectId).ConfigureAwait(false)) continue;
                     if (change != null)
                     { 
                         ObjectMapper.Map(dto, change);
@@ -173,7 +175,7 @@ namespace Sylavex.ProjectManagement.SettleAssignmentStaffs
            
             var items = query.Where(x => x.AssignmentId==AssignmentId);
             
-            bool flagSettle = await _commonAppService.GetProjectSettleStatus(items.FirstOrDefault().ProjectId).ConfigureAwait(false);
+            bool flagSettle = await _commonAppService.GetProjectSettleStatus(items.FirstOrDefault()?.ProjectId).ConfigureAwait(false);
             if (flagSettle)
                 return false;
 
@@ -326,7 +328,7 @@ namespace Sylavex.ProjectManagement.SettleAssignmentStaffs
                         var dto = new SettleAssignmentStaffDto
                         {
                             StaffId = pstaff.StaffId,
-                            StaffName = staff.Name,
+                            StaffName = staff?.Name,
                             Year = year.Key,
                             Month = month.Key
                         };

@@ -111,7 +111,7 @@ public class SettleAssignmentStaffTests(AppFixture app)
         var outsider = await app.OrganizationUserAsync(Unique("."), Permissions);
         Assert.Empty((await outsider.PutAsync<PagedResultDto<SettleAssignmentStaffDto>>($"{Api}/list", new SettleAssignmentStaffAppService.PutListDto { Dtos = [row] })).Items);
         var put = await Admin.PutAsync<PagedResultDto<SettleAssignmentStaffDto>>($"{Api}/list", new SettleAssignmentStaffAppService.PutListDto { Dtos = [row, closedRow], Props = ["Duty"] });
-        Assert.Equal(2, put.Items.Count); // PutList checks the first row's project only.
+        Assert.Equal([row.Id], put.Items.Select(x => x.Id));
 
         row.Duty = closedRow.Duty = "Ranged";
         var ranged = await Admin.PutAsync<PagedResultDto<SettleAssignmentStaffDto>>($"{Api}/range", new SettleAssignmentStaffAppService.PutListDto { Dtos = [row, closedRow] });
@@ -146,6 +146,7 @@ public class SettleAssignmentStaffTests(AppFixture app)
         Assert.False(await Admin.DeleteAsync<bool>($"{Api}/{open.Id}/del-no-work-staff?flagProject=false"));
         Assert.True(await Admin.DeleteAsync<bool>($"{Api}/list-by-assignment-id?AssignmentId={open.Id}"));
         Assert.Empty(await RowsAsync(Of(open)));
+        Assert.True(await Admin.DeleteAsync<bool>($"{Api}/list-by-assignment-id?AssignmentId={open.Id}"));
     }
 
     [Fact]
@@ -185,6 +186,13 @@ public class SettleAssignmentStaffTests(AppFixture app)
         Assert.Equal([(3, 0b1111)], period.Select(x => (x.Month, x.LogAssignment)));
         period = await Admin.GetAsync<List<SettleAssignmentStaffDto>>($"{Api}/other-period-log-work-by-project?projectId={project}&startDate=2026-01-01&endDate=2026-12-31&flagContainProject=false");
         Assert.Equal([(3, 0b0111), (5, 0b1)], period.OrderBy(x => x.Month).Select(x => (x.Month, x.LogAssignment)));
+
+        var gone = await Admin.StaffAsync("Gone");
+        await Admin.PostAsync<object>("/api/app/settle-project/project-staff-list", new[] { new ProjectStaffDto { ProjectId = project.Value, StaffId = gone.Id } });
+        await Admin.BookAsync(here, gone, 2026, 3, 1);
+        Assert.True(await Admin.DeleteAsync<bool>("/api/app/settle-staff/list", new[] { gone }));
+        period = await Admin.GetAsync<List<SettleAssignmentStaffDto>>($"{Api}/other-period-log-work-by-project?projectId={project}");
+        Assert.Equal([(gone.Id, null, 1)], period.Select(x => (x.StaffId.Value, x.StaffName, x.LogAssignment)));
     }
 
     [Fact]
