@@ -100,9 +100,12 @@ namespace Sylavex.ProjectManagement.SettleStaffWorkDiarys
         public async virtual Task<bool> PutListAsync(List<SettleStaffWorkDiaryDto> input)
         {
             List<SettleStaffWorkDiary> list = new();
+            IQueryable<SettleStaffWorkDiary> query = await _repository.GetQueryableAsync();
+            query = await _commonAppService.FilterByCascadeIds(query, flagCascadeId);
             foreach (SettleStaffWorkDiaryDto item in input)
             {
-                SettleStaffWorkDiary firstitem = await _repository.GetAsync(item.Id);
+                SettleStaffWorkDiary firstitem = query.FirstOrDefault(x => x.Id == item.Id);
+                if (firstitem == null) continue;
                 firstitem.LogJanuary = item.LogJanuary;
                 firstitem.LogFebruary = item.LogFebruary;
                 firstitem.LogMarch = item.LogMarch;

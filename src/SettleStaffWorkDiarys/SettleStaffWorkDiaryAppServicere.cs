@@ -115,7 +115,7 @@ namespace Sylavex.ProjectManagement.SettleStaffWorkDiarys
 
             // Skip/Take need a fixed order for stable pages; with no sorting given, the newest
             // StaffId comes first.
-            if (input.Sorting.IsNullOrWhiteSpace()) input.Sorting = "StaffId DESC";
+            if (input.Sorting.IsNullOrWhiteSpace()) input.Sorting = "StaffId DESC, Id";
             // The sorting string is parsed by System.Linq.Dynamic.Core at runtime, so a property
             // name that doesn't exist on the entity fails here, not at compile time.
             queryable = queryable.OrderBy(input.Sorting);
