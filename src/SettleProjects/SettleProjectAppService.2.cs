@@ -44,7 +44,7 @@ namespace Sylavex.ProjectManagement.SettleProjects
                 if (!temp.Any())
                 {
 
-                    var result = query.Where(x => x.BuildCompanyId == dto.BuildCompanyId && x.NameShort == dto.NameShort);
+                    var result = query.Where(x => x.BuildCompanyId == (dto.BuildCompanyId ?? Guid.Parse("3a16f674-3709-c4bd-f76f-468d7e9a1ab8")) && x.NameShort == dto.NameShort);
                     if (result.Count() == 0)
                     {
                         dtos.Add(dto);
@@ -178,7 +178,8 @@ namespace Sylavex.ProjectManagement.SettleProjects
         {
             var items = ObjectMapper.Map<List<SettleProjectDto>, List<SettleProject>>(input);
 
-            object obj = items as IQueryable<SettleProject>;
+            var ids = items.Select(x => x.Id).ToList();
+            object obj = (await _repository.GetQueryableAsync().ConfigureAwait(false)).Where(x => ids.Contains(x.Id));
             var query = obj as IQueryable<SettleProject>;
             query = await _commonAppService.FilterByCascadeIds<SettleProject>(query, flagCascadeId).ConfigureAwait(false);
             await _repository.DeleteManyAsync(query).ConfigureAwait(false);
@@ -251,6 +252,7 @@ namespace Sylavex.ProjectManagement.SettleProjects
         [Authorize("ProjectManagement.SettleProject.Create")]
         public async Task PostProjectStaffListAsync(List<ProjectStaffDto> dtos)
         {
+            if (dtos.Count == 0) return;
             await DeleteProjectStaffListAsync(dtos.FirstOrDefault().ProjectId).ConfigureAwait(false);
             var items = new List<ProjectStaff>();
             foreach (var dto in dtos)

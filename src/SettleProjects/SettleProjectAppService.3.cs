@@ -69,6 +69,7 @@ namespace Sylavex.ProjectManagement.SettleProjects
                 // 已结束的项目不允许修改和删除
                 await _commonAppService.CheckSettleProjectRevise(id);
             }
+            else return;
             await base.DeleteAsync(id);
         }
 
@@ -81,6 +82,9 @@ namespace Sylavex.ProjectManagement.SettleProjects
             var list = ObjectMapper.Map<List<SettleProjectDto>, List<SettleProject>>(input);
             var queryable = await _repository.GetQueryableAsync();
             queryable = await _commonAppService.FilterByCascadeIds(queryable, flagCascadeId);
+            // 只替换提交中已有的项目，其余项目保留
+            var ids = list.Select(x => x.Id).ToList();
+            queryable = queryable.Where(x => ids.Contains(x.Id));
             await _repository.DeleteManyAsync(queryable);
             await _repository.InsertManyAsync(list);
 

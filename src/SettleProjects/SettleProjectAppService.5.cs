@@ -19,7 +19,7 @@ namespace Sylavex.ProjectManagement.SettleProjects
 
         public async Task<PagedResultDto<SettleProjectTableDto>> GetTableListAsync(GetInputDto input)
         {
-            var pagedResult = await base.GetListAsync(input);
+            var pagedResult = await GetListAsync(input);
             var mapItems = ObjectMapper.Map<List<SettleProjectDto>, List<SettleProjectTableDto>>((List<SettleProjectDto>)pagedResult.Items);
 
             return new PagedResultDto<SettleProjectTableDto>(pagedResult.TotalCount, mapItems);

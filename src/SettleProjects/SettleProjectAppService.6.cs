@@ -46,7 +46,7 @@ namespace Sylavex.ProjectManagement.SettleProjects
                     continue;
                 }
 
-                var anyProjectCount = queryable.Where(x => x.BuildCompanyId == dto.BuildCompanyId && x.NameShort == dto.NameShort).Count();
+                var anyProjectCount = queryable.Where(x => x.BuildCompanyId == (dto.BuildCompanyId ?? Guid.Parse("3a16f674-3709-c4bd-f76f-468d7e9a1ab8")) && x.NameShort == dto.NameShort).Count();
                 if (anyProjectCount == 0)
                 {
                     currentList.Add(dto);

@@ -28,7 +28,8 @@ namespace Sylavex.ProjectManagement.SettleProjects
         public override async Task<SettleProjectDto> GetAsync(Guid id)
         {
             var query = await _repository.GetQueryableAsync();
-            var item = query.FirstOrDefault(x => x.Id == id);
+            query = await _commonAppService.FilterByCascadeIds(query, flagCascadeId);
+            var item = query.FirstOrDefault(x => x.Id == id) ?? throw new Volo.Abp.Domain.Entities.EntityNotFoundException(typeof(SettleProject), id);
 
             var query2 = await _assignmentStaffRepository.GetQueryableAsync();
             var assignmentStaff = query2.Where(x => x.ProjectId == id).ToList();

@@ -160,9 +160,9 @@ namespace Sylavex.ProjectManagement.SettleProjects
         public async Task<PagedResultDto<SettleProjectSelectDto>> GetListSelectAsync(GetInputDto input)
         {
 
-            // This uses the base CRUD list, not the override above, so the cascade and SelectTypes
-            // filters are not applied here. The cast assumes Items is a List.
-            var result = await base.GetListAsync(input);
+            // This uses the override above, with its cascade and SelectTypes filters. The cast
+            // assumes Items is a List.
+            var result = await GetListAsync(input);
 
             var itemDtos = ObjectMapper.Map<List<SettleProjectDto>, List<SettleProjectSelectDto>>((List<SettleProjectDto>)result.Items);
 
@@ -173,8 +173,8 @@ namespace Sylavex.ProjectManagement.SettleProjects
         public async Task<PagedResultDto<SettleProjectTableDto>> GetListTableAsync(GetInputDto input)
         {
 
-            // Same as the select list: the base listing is used, without the custom filters.
-            var result = await base.GetListAsync(input);
+            // Same as the select list: the filtered listing above is used.
+            var result = await GetListAsync(input);
 
             var itemDtos = ObjectMapper.Map<List<SettleProjectDto>, List<SettleProjectTableDto>>((List<SettleProjectDto>)result.Items);
 
@@ -223,9 +223,11 @@ namespace Sylavex.ProjectManagement.SettleProjects
         /// logs, then derives the settlement amount. The result is returned as a DTO only; nothing
         /// here writes the entity back.
         /// </summary>
+        [Authorize("ProjectManagement.SettleProject.Update")]
         public async Task<SettleProjectDto> Refresh(Guid id)
         {
-            var item = (await _repository.GetQueryableAsync()).FirstOrDefault(x => x.Id == id);
+            var query = await _commonAppService.FilterByCascadeIds(await _repository.GetQueryableAsync(), flagCascadeId);
+            var item = query.FirstOrDefault(x => x.Id == id) ?? throw new Volo.Abp.Domain.Entities.EntityNotFoundException(typeof(SettleProject), id);
 
             var assignmentStaffList = (await _assignmentStaffRepository.GetQueryableAsync()).Where(x => x.ProjectId == id).ToList();
 
@@ -233,8 +235,8 @@ namespace Sylavex.ProjectManagement.SettleProjects
             var staffQuery = await _staffRepository.GetQueryableAsync();
 
             // The counters are reset before accumulating, so a repeated refresh gives the same
-            // totals instead of adding to the previous ones. If id matches no project, item is
-            // null and this line throws.
+            // totals instead of adding to the previous ones. An id that matches no project in
+            // the caller's scope ends above in a not-found error.
             item.SettlementProfessorSum = 0;
             item.SettlementSeniorSum = 0;
             item.SettlementMiddleSum = 0;
@@ -250,8 +252,8 @@ namespace Sylavex.ProjectManagement.SettleProjects
             var staffGroup = assignmentStaffList.GroupBy(x => x.StaffId);
             foreach (var group in staffGroup)
             {
-                // Throws at the switch if no SettleStaff matches the StaffId, because staff is
-                // used without a null check.
+                // A StaffId that matches no SettleStaff falls into the Other bucket at the
+                // switch.
                 var staff = staffQuery.FirstOrDefault(x => x.Id == group.Key);
 
                 //按年月合并日志
@@ -282,7 +284,7 @@ namespace Sylavex.ProjectManagement.SettleProjects
                 // Each distinct staff member adds one head to exactly one level and adds all their
                 // days to that level. Unknown or empty TitleLevel values fall into the Other
                 // bucket.
-                switch (staff.TitleLevel)
+                switch (staff?.TitleLevel)
                 {
                     case nameof(TitleLevels.教高):
                         item.SettlementProfessorSum++;

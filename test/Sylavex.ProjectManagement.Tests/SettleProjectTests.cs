@@ -77,6 +77,9 @@ public class SettleProjectTests(AppFixture app)
         await Admin.AssignmentAsync(withAssignment.Id);
         var settled = await Admin.ProjectAsync(new CreateUpdateSettleProjectDto { Number = Unique("D"), FlagSettlement = true });
         var plain = await Admin.ProjectAsync(new CreateUpdateSettleProjectDto { Number = Unique("D") });
+        var outsider = await app.OrganizationUserAsync(Unique("."), "ProjectManagement.SettleProject", "ProjectManagement.SettleProject.Delete");
+        (await outsider.DeleteAsync($"{Api}/{plain.Id}")).EnsureSuccessStatusCode();
+        Assert.Equal(1, (await ListAsync(Admin, $"Filter={plain.Number}")).TotalCount);
 
         Assert.Equal("该项目已存在结算任务不可删除。", await Admin.DeleteAsync($"{Api}/{withAssignment.Id}").RefusalAsync());
         Assert.Equal("该项目已结束不可删除。", await Admin.DeleteAsync($"{Api}/{settled.Id}").RefusalAsync());
@@ -114,14 +117,17 @@ public class SettleProjectTests(AppFixture app)
     public async Task Select_and_table_lists_give_the_short_forms()
     {
         var prefix = Unique("S");
-        var project = await Admin.ProjectAsync(new CreateUpdateSettleProjectDto { Number = prefix, Name = "Short form", NameShort = "SF" });
+        var cascade = Unique(".");
+        var project = await Admin.ProjectAsync(new CreateUpdateSettleProjectDto { Number = prefix, Name = "Short form", NameShort = "SF", CascadeId = cascade });
         await Admin.ProjectAsync(new CreateUpdateSettleProjectDto { Number = prefix + "-2" });
+        var user = await app.OrganizationUserAsync(cascade, "ProjectManagement.SettleProject");
 
-        // These three list every project, unfiltered.
+        // These three list the projects of the caller's scope.
         foreach (var route in new[] { "select", "table", "table-list" })
         {
             var all = await Admin.GetAsync<PagedResultDto<SettleProjectSelectDto>>($"{Api}/{route}?MaxResultCount=1000");
             Assert.Contains(all.Items, x => x.Id == project.Id && x.Number == prefix && x.Name == "Short form");
+            Assert.Equal([project.Id], (await user.GetAsync<PagedResultDto<SettleProjectSelectDto>>($"{Api}/{route}")).Items.Select(x => x.Id));
         }
         // The select list is the filtered list; its total counts every match, not the page.
         var page = await Admin.GetAsync<PagedResultDto<SettleProjectSelectDto>>($"{Api}/select-list?Filter={prefix}&Sorting=Number&MaxResultCount=1");
@@ -134,9 +140,12 @@ public class SettleProjectTests(AppFixture app)
         var project = await Admin.ProjectAsync(new CreateUpdateSettleProjectDto { Number = Unique("R"), PriceJuniorSum = 400 });
         var assignment = await Admin.AssignmentAsync(project.Id);
         await Admin.BookAsync(assignment, await Admin.StaffAsync("Junior", "助理"), 2026, 5, 0b1011);
+        var gone = await Admin.StaffAsync("Gone");
+        await Admin.BookAsync(assignment, gone, 2026, 5, 0b1);
+        Assert.True(await Admin.DeleteAsync<bool>("/api/app/settle-staff/list", new[] { gone }));
 
         var refreshed = await Admin.PostAsync<SettleProjectDto>($"{Api}/{project.Id}/refresh");
-        Assert.Equal((1, 3, 0.12m), (refreshed.SettlementJuniorSum, refreshed.JuniorSumDay, refreshed.SettlementAmoun));
+        Assert.Equal((1, 3, 0.12m, 1), (refreshed.SettlementJuniorSum, refreshed.JuniorSumDay, refreshed.SettlementAmoun, refreshed.SettlementOtherSum));
         var stored = (await ListAsync(Admin, $"Filter={project.Number}")).Items.Single();
         Assert.Equal((1, 3, 0.12m), (stored.SettlementJuniorSum, stored.JuniorSumDay, stored.SettlementAmoun));
         Assert.True(await Admin.PostAsync<bool>($"{Api}/refresh-all"));
@@ -164,6 +173,7 @@ public class SettleProjectTests(AppFixture app)
         Assert.Equal((department, ".import.dept."), (result.Items[0].OwnerCompanyId, result.Items[0].CascadeId));
         Assert.Equal(("Nowhere-", ".import."), (result.Items[1].OwnerCompanyNameShort, result.Items[1].CascadeId));
         Assert.Equal((Guid.Parse("3a16f674-3709-c4bd-f76f-468d7e9a1ab8"), "测试单位"), (result.Items[2].BuildCompanyId, result.Items[2].BuildCompanyNameShort));
+        Assert.Empty((await Admin.PostAsync<PagedResultDto<SettleProjectDto>>($"{Api}/list", new[] { new CreateUpdateSettleProjectDto { NameShort = three } })).Items);
     }
 
     [Fact]
@@ -257,25 +267,30 @@ public class SettleProjectTests(AppFixture app)
     }
 
     [Fact]
-    public async Task GetByProjectId_is_null_outside_the_cascade()
+    public async Task Get_is_not_found_and_GetByProjectId_null_outside_the_cascade()
     {
         var project = await Admin.ProjectAsync(new CreateUpdateSettleProjectDto { Number = Unique("Q"), CascadeId = ".by-id." });
         var user = await app.OrganizationUserAsync(Unique("."), "ProjectManagement.SettleProject");
         Assert.Equal(project.Number, (await Admin.GetAsync<SettleProjectDto>($"{Api}/{project.Id}/by-project-id")).Number);
         Assert.Equal(HttpStatusCode.NoContent, (await user.GetAsync($"{Api}/{project.Id}/by-project-id")).StatusCode);
+        Assert.Equal(HttpStatusCode.NotFound, (await user.GetAsync($"{Api}/{project.Id}")).StatusCode);
+        Assert.Equal(HttpStatusCode.NotFound, (await Admin.GetAsync($"{Api}/{Guid.NewGuid()}")).StatusCode);
     }
 
     [Fact]
-    public async Task BatchSave_replaces_the_projects_of_the_user()
+    public async Task BatchSave_adds_new_projects_and_replaces_the_listed_ones_of_the_user()
     {
         var cascade = Unique(".");
         var old = await Admin.ProjectAsync(new CreateUpdateSettleProjectDto { Number = Unique("Old"), CascadeId = cascade });
+        var changed = await Admin.ProjectAsync(new CreateUpdateSettleProjectDto { Number = Unique("Changed"), CascadeId = cascade });
         var kept = await Admin.ProjectAsync(new CreateUpdateSettleProjectDto { Number = Unique("Kept"), CascadeId = ".not-mine." });
         var user = await app.OrganizationUserAsync(cascade, "ProjectManagement.SettleProject");
+        changed.Name = "Saved";
 
-        Assert.True(await user.PostAsync<bool>($"{Api}/batch-save", new[] { new SettleProjectDto { Number = "New", CascadeId = cascade } }));
-        Assert.Equal(["New"], (await ListAsync(user, "")).Items.Select(x => x.Number));
+        Assert.True(await user.PostAsync<bool>($"{Api}/batch-save", new[] { changed, new SettleProjectDto { Number = "New", CascadeId = cascade } }));
+        var mine = (await ListAsync(user, "")).Items;
+        Assert.Equal([old.Number, "New", changed.Number], mine.Select(x => x.Number));
+        Assert.Equal("Saved", mine.Single(x => x.Id == changed.Id).Name);
         Assert.Single((await ListAsync(Admin, $"Filter={kept.Number}")).Items);
-        Assert.Empty((await ListAsync(Admin, $"Filter={old.Number}")).Items);
     }
 }
