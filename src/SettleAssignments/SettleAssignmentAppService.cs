@@ -169,7 +169,8 @@ namespace Sylavex.ProjectManagement.SettleAssignments
         {
             var items = ObjectMapper.Map<List<SettleAssignmentDto>, List<SettleAssignment>>(input);
             
-            var query = items.AsQueryable();
+            var ids = items.Select(x => x.Id).ToList();
+            var query = (await _repository.GetQueryableAsync().ConfigureAwait(false)).Where(x => ids.Contains(x.Id));
             
             query = await _commonAppService.FilterByCascadeIds(query, flagCascadeId).ConfigureAwait(false);
 
@@ -246,6 +247,7 @@ namespace Sylavex.ProjectManagement.SettleAssignments
         }
 
 
+        [Authorize("ProjectManagement.SettleAssignment.Update")]
         public async Task<bool> RefreshAllAsync()
         {
             var queryAssignment = await _repository.GetQueryableAsync().ConfigureAwait(false);
@@ -263,11 +265,14 @@ namespace Sylavex.ProjectManagement.SettleAssignments
             return true;
         }
 
+        [Authorize("ProjectManagement.SettleAssignment.Update")]
         public async Task<SettleAssignmentDto> Refresh(Guid id)
         {
             //获取需要统计的修改项目
             var queryAssignment = await _repository.GetQueryableAsync().ConfigureAwait(false);
+            queryAssignment = await _commonAppService.FilterByCascadeIds(queryAssignment, flagCascadeId).ConfigureAwait(false);
             var item = queryAssignment.Where(x => x.Id == id).FirstOrDefault();
+            if (item == null) return null;
             
             //获取项目的所有分配技术员
             var queryAssignmentStaff = await _settleAssignmentStaffsRepository.GetQueryableAsync().ConfigureAwait(false);
@@ -314,7 +319,7 @@ namespace Sylavex.ProjectManagement.SettleAssignments
                     }
                 }
 
-                switch (staff.TitleLevel) {
+                switch (staff?.TitleLevel) {
                     case "教高":
                         item.ProfessorSum++;
                         item.ProfessorSumDay += logsum;
@@ -347,6 +352,7 @@ namespace Sylavex.ProjectManagement.SettleAssignments
             return ObjectMapper.Map<SettleAssignment, SettleAssignmentDto>(item);
         }
 
+        [Authorize("ProjectManagement.SettleAssignment.Update")]
         public async Task<bool> RefreshByProjectId(Guid id)
         {
             //获取需要统计的修改项目
@@ -359,6 +365,21 @@ namespace Sylavex.ProjectManagement.SettleAssignments
         [Authorize("ProjectManagement.SettleAssignment.Create")]
         public async Task<PagedResultDto<SettleAssignmentDto>> PostList(List<CreateUpdateSettleAssignmentDto> input)
         {
+            // 与单个新增相同：已结算项目不新增，级联ID和项目简称取自项目
+            foreach (var dto in input.ToList())
+            {
+                if (await _commonAppService.GetProjectSettleStatus(dto.ProjectId).ConfigureAwait(false))
+                {
+                    input.Remove(dto);
+                    continue;
+                }
+                var project = await _settleProjectRepository.FirstOrDefaultAsync(x => x.Id == dto.ProjectId).ConfigureAwait(false);
+                if (string.IsNullOrEmpty(dto.CascadeId) && project != null)
+                {
+                    dto.CascadeId = project.CascadeId;
+                    dto.ProjectNameShort = project.NameShort;
+                }
+            }
             var items = ObjectMapper.Map<List<CreateUpdateSettleAssignmentDto>, List<SettleAssignment>>(input);
             
             await _repository.InsertManyAsync(items).ConfigureAwait(false);

@@ -122,8 +122,16 @@ public class SettleAssignmentTests(AppFixture app)
         var professor = await Admin.StaffAsync("Prof", "教高");
         await Admin.BookAsync(assignment, professor, 2026, 7, 0b0011);
         await Admin.BookAsync(assignment, professor, 2026, 7, 0b0110);
-        await Admin.BookAsync(assignment, await Admin.StaffAsync("Any", null), 2026, 7, 0b1);
+        var any = await Admin.StaffAsync("Any", null);
+        await Admin.BookAsync(assignment, any, 2026, 7, 0b1);
+        Assert.True(await Admin.DeleteAsync<bool>("/api/app/settle-staff/list", new[] { any }));
         await app.SqlAsync("""UPDATE "SettleProjects" SET "NameShort" = 'After' WHERE "Id" = @p0""", project.Id);
+
+        var reader = await app.OrganizationUserAsync(Unique("."), "ProjectManagement.SettleAssignment");
+        Assert.Equal(HttpStatusCode.Forbidden, (await reader.PostAsync($"{Api}/{assignment.Id}/refresh", null)).StatusCode);
+        var outsider = await app.OrganizationUserAsync(Unique("."), "ProjectManagement.SettleAssignment", "ProjectManagement.SettleAssignment.Update");
+        Assert.Null(await outsider.PostAsync<SettleAssignmentDto>($"{Api}/{assignment.Id}/refresh"));
+        Assert.Equal(0, (await Admin.GetAsync<SettleAssignmentDto>($"{Api}/{assignment.Id}")).ProfessorSumDay);
 
         var dto = await Admin.PostAsync<SettleAssignmentDto>($"{Api}/{assignment.Id}/refresh");
         Assert.Equal((1, 3, 1, 1, "After"), (dto.ProfessorSum, dto.ProfessorSumDay, dto.OtherSum, dto.OtherSumDay, dto.ProjectNameShort));
@@ -144,6 +152,11 @@ public class SettleAssignmentTests(AppFixture app)
         var posted = await Admin.PostAsync<PagedResultDto<SettleAssignmentDto>>($"{Api}/list",
             new[] { new CreateUpdateSettleAssignmentDto { ProjectId = project.Id, Number = number, Name = "Old", CascadeId = ".put." } });
         var change = posted.Items.Single();
+        var settled = await ProjectAsync(settled: true);
+        var plain = await ProjectAsync(cascadeId: ".post-list.");
+        posted = await Admin.PostAsync<PagedResultDto<SettleAssignmentDto>>($"{Api}/list",
+            new[] { new CreateUpdateSettleAssignmentDto { ProjectId = settled.Id, Number = Unique("PL") }, new CreateUpdateSettleAssignmentDto { ProjectId = plain.Id, Number = Unique("PL") } });
+        Assert.Equal([(plain.Id, ".post-list.", plain.NameShort)], posted.Items.Select(x => (x.ProjectId.Value, x.CascadeId, x.ProjectNameShort)));
         var id = change.Id;
         change.Name = "ByNumber";
         change.Id = Guid.Empty;
