@@ -34,9 +34,8 @@ namespace Sylavex.ProjectManagement.SettleAssignmentStaffs
             // without error.
             queryable = await _commonAppService.FilterByCascadeIds(queryable, flagCascadeId);
 
-            // Throws if Dtos is empty, because FirstOrDefault yields null and ProjectId is read
-            // from it.
-            var ProjectSettleState = await _commonAppService.GetProjectSettleStatus(Dtos.FirstOrDefault().ProjectId);
+            // An empty Dtos has no project, which counts as not settled.
+            var ProjectSettleState = await _commonAppService.GetProjectSettleStatus(Dtos.FirstOrDefault()?.ProjectId);
             if (ProjectSettleState)
             {
                 return null;
