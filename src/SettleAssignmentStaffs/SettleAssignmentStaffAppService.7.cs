@@ -125,12 +125,11 @@ namespace Sylavex.ProjectManagement.SettleAssignmentStaffs
             var current = queryable.FirstOrDefault(x => x.Id == id);
 
             // Checks the stored project, then the project the record moves to.
-            var ProjectSettleState = await _commonAppService.GetProjectSettleStatus(current.ProjectId);
+            var ProjectSettleState = await _commonAppService.GetProjectSettleStatus(current.ProjectId) || await _commonAppService.GetProjectSettleStatus(input.ProjectId);
             if (ProjectSettleState)
             {
                 return null;
             }
-            if (await _commonAppService.GetProjectSettleStatus(input.ProjectId)) return null;
           var dto=        await base.UpdateAsync(id, input);
 
             return dto;
