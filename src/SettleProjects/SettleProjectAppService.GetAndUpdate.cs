@@ -31,11 +31,10 @@ namespace Sylavex.ProjectManagement.SettleProjects
             query = await _commonAppService.FilterByCascadeIds(query, flagCascadeId);
             var item = query.FirstOrDefault(x => x.Id == id) ?? throw new Volo.Abp.Domain.Entities.EntityNotFoundException(typeof(SettleProject), id);
 
-            var query2 = await _assignmentStaffRepository.GetQueryableAsync();
-            var assignmentStaff = query2.Where(x => x.ProjectId == id).ToList();
+            var assignmentStaffQuery = await _assignmentStaffRepository.GetQueryableAsync();
+            var assignmentStaffList = assignmentStaffQuery.Where(x => x.ProjectId == id).ToList();
 
-            var query3 = await _staffRepository.GetQueryableAsync();
-            var staff = query3;
+            var staffQuery = await _staffRepository.GetQueryableAsync();
 
             item.SettlementProfessorSum = 0;
             item.SettlementSeniorSum = 0;
@@ -48,28 +47,28 @@ namespace Sylavex.ProjectManagement.SettleProjects
             item.JuniorSumDay = 0;
             item.OtherSumDay = 0;
 
-            var listG = assignmentStaff.GroupBy(x => x.StaffId);
-            foreach (var group in listG)
+            var staffGroup = assignmentStaffList.GroupBy(x => x.StaffId);
+            foreach (var group in staffGroup)
             {
-                var staffiteam = staff.FirstOrDefault(x => x.Id == group.Key);
+                var staff = staffQuery.FirstOrDefault(x => x.Id == group.Key);
 
                 int totalDays = 0;
-                var listDate = group.GroupBy(x => x.Year);
-                foreach (var itemdate in listDate)
+                var staffYearGroup = group.GroupBy(x => x.Year);
+                foreach (var staffYear in staffYearGroup)
                 {
-                    var listMonth = itemdate.GroupBy(x => x.Month);
-                    foreach (var group2 in listMonth)
+                    var staffMonthGroup = staffYear.GroupBy(x => x.Month);
+                    foreach (var staffMonth in staffMonthGroup)
                     {
-                        int LogAssignment = 0;
-                        foreach (var item2 in group2)
+                        int logAssignment = 0;
+                        foreach (var assignmentStaff in staffMonth)
                         {
-                            LogAssignment = SylavexClassLibrary.BitLogicOr(LogAssignment, item2.LogAssignment);
+                            logAssignment = SylavexClassLibrary.BitLogicOr(logAssignment, assignmentStaff.LogAssignment);
                         }
-                        var days = SylavexClassLibrary.Bit1Get(LogAssignment);
+                        var days = SylavexClassLibrary.Bit1Get(logAssignment);
                         totalDays += days.Count();
                     }
                 }
-                switch (staffiteam?.TitleLevel)
+                switch (staff?.TitleLevel)
                 {
                     case "教高":
                         item.SettlementProfessorSum++;
@@ -107,19 +106,19 @@ namespace Sylavex.ProjectManagement.SettleProjects
         /// <returns></returns>
         public override async Task<SettleProjectDto> UpdateAsync(Guid id, CreateUpdateSettleProjectDto input)
         {
-            var projectQuev = await _repository.GetQueryableAsync();
-            var project = projectQuev.Where(x => x.Id == id);
-            project = await _commonAppService.FilterByCascadeIds(project, flagCascadeId);
-            if (project.Count() == 0) return null;
-            var orgQue = await _orgRepository.GetQueryableAsync();
+            var query = await _repository.GetQueryableAsync();
+            var projectQuery = query.Where(x => x.Id == id);
+            projectQuery = await _commonAppService.FilterByCascadeIds(projectQuery, flagCascadeId);
+            if (projectQuery.Count() == 0) return null;
+            var orgQuery = await _orgRepository.GetQueryableAsync();
 
             if (input.OwnerCompanyId.HasValue )
             {
-                var orgw = orgQue.FirstOrDefault(x => x.Id == input.OwnerCompanyId);
-                if (orgw != null)
+                var org = orgQuery.FirstOrDefault(x => x.Id == input.OwnerCompanyId);
+                if (org != null)
                 {
 
-                    input.CascadeId = orgw.CascadeId;
+                    input.CascadeId = org.CascadeId;
                 }
             }
 
@@ -129,7 +128,5 @@ namespace Sylavex.ProjectManagement.SettleProjects
         }
         #endregion
 
-        #region 业务实现的方法
-        #endregion
     }
 }

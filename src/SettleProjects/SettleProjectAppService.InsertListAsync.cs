@@ -40,8 +40,8 @@ namespace Sylavex.ProjectManagement.SettleProjects
             var currentList = new List<CreateUpdateSettleProjectDto>();
             foreach (var dto in input)
             {
-                var query = currentList.Where(x => x.NameShort == dto.NameShort);
-                if (query.Any())
+                var sameName = currentList.Where(x => x.NameShort == dto.NameShort);
+                if (sameName.Any())
                 {
                     continue;
                 }
@@ -72,10 +72,10 @@ namespace Sylavex.ProjectManagement.SettleProjects
                     }
                     if (dto.OwnerCompanyNameShort != null)
                     {
-                        var existOrg = orgQueryable.Where(x => x.Pid == dto.BuildCompanyId);
-                        if (existOrg.Count() > 0)
+                        var childOrgs = orgQueryable.Where(x => x.Pid == dto.BuildCompanyId);
+                        if (childOrgs.Count() > 0)
                         {
-                            var ownerCompany = existOrg.Where(x => x.Name == dto.OwnerCompanyNameShort).FirstOrDefault();
+                            var ownerCompany = childOrgs.Where(x => x.Name == dto.OwnerCompanyNameShort).FirstOrDefault();
                             if (ownerCompany != null)
                             {
                                 dto.OwnerCompanyId = ownerCompany.Id;

@@ -40,8 +40,8 @@ namespace Sylavex.ProjectManagement.SettleProjects
             var dtos = new List<CreateUpdateSettleProjectDto>();
             foreach (var dto in input)
             {
-                var temp = dtos.Where(x => x.NameShort == dto.NameShort);
-                if (!temp.Any())
+                var sameName = dtos.Where(x => x.NameShort == dto.NameShort);
+                if (!sameName.Any())
                 {
 
                     var result = query.Where(x => x.BuildCompanyId == (dto.BuildCompanyId ?? Guid.Parse("3a16f674-3709-c4bd-f76f-468d7e9a1ab8")) && x.NameShort == dto.NameShort);
@@ -92,7 +92,7 @@ namespace Sylavex.ProjectManagement.SettleProjects
 
             }
 
-            var items = ObjectMapper.Map<List<CreateUpdateSettleProjectDto>, List<SettleProject>>(dtos); ;
+            var items = ObjectMapper.Map<List<CreateUpdateSettleProjectDto>, List<SettleProject>>(dtos);
             await _repository.InsertManyAsync(items).ConfigureAwait(false);
 
             var itemDtos = ObjectMapper.Map<List<SettleProject>, List<SettleProjectDto>>(items);
@@ -179,8 +179,7 @@ namespace Sylavex.ProjectManagement.SettleProjects
             var items = ObjectMapper.Map<List<SettleProjectDto>, List<SettleProject>>(input);
 
             var ids = items.Select(x => x.Id).ToList();
-            object obj = (await _repository.GetQueryableAsync().ConfigureAwait(false)).Where(x => ids.Contains(x.Id));
-            var query = obj as IQueryable<SettleProject>;
+            var query = (await _repository.GetQueryableAsync().ConfigureAwait(false)).Where(x => ids.Contains(x.Id));
             query = await _commonAppService.FilterByCascadeIds<SettleProject>(query, flagCascadeId).ConfigureAwait(false);
             await _repository.DeleteManyAsync(query).ConfigureAwait(false);
             return true;

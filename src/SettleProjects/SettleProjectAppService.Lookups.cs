@@ -86,7 +86,6 @@ namespace Sylavex.ProjectManagement.SettleProjects
                     SettleStaff staff = query.FirstOrDefault(x => x.CompanyId == project.BuildCompanyId && x.Name == name);
                     if (staff != null)
                         list.Add(staff);
-                    staff = null;
                 }
             }
             return ObjectMapper.Map<List<SettleStaff>, List<SettleStaffDto>>(list);

@@ -30,7 +30,7 @@ namespace Sylavex.ProjectManagement.SettleProjects
             // Filtering before any lookup keeps records outside the caller's scope from being
             // found or changed.
             query = await _commonAppService.FilterByCascadeIds(query, flagCascadeId);
-            var res = new List<SettleProject>();
+            var changeList = new List<SettleProject>();
             if (input.Props != null)
             {
                 Type type = typeof(SettleProject);
@@ -38,37 +38,37 @@ namespace Sylavex.ProjectManagement.SettleProjects
                 Type updateDtoType = typeof(CreateUpdateSettleProjectDto);
                 foreach (var item in input.Dtos)
                 {
-                    SettleProject b;
+                    SettleProject project;
                     if (input.FlagGuid)
                     {
                         // FirstOrDefault runs one query per dto, and a duplicate id or number in
                         // the batch updates and lists the same record twice.
-                        b = query.FirstOrDefault(x => x.Id == item.Id);
+                        project = query.FirstOrDefault(x => x.Id == item.Id);
                     }
                     else
                     {
                         // Matching by Number picks the first record found if several share a
                         // number in scope.
-                        b = query.FirstOrDefault(x => x.Number == item.Number);
+                        project = query.FirstOrDefault(x => x.Number == item.Number);
                     }
-                    if (b != null)
+                    if (project != null)
                     {
-                        res.Add(b);
+                        changeList.Add(project);
                         foreach (var prop in input.Props)
                         {
-                            PropertyInfo subPropInfo = type.GetProperty(prop);
-                            PropertyInfo propInfo = dtoType.GetProperty(prop); // 获取属性信息
+                            PropertyInfo entityPropInfo = type.GetProperty(prop);
+                            PropertyInfo dtoPropInfo = dtoType.GetProperty(prop); // 获取属性信息
                             PropertyInfo updatePropInfo = updateDtoType.GetProperty(prop);
                             // A name is copied only if it exists on the entity, the read dto and
                             // the update dto, and the entity setter is public. Unknown or
                             // read-only names are ignored without error.
-                            if (subPropInfo != null && propInfo != null && updatePropInfo != null
-                                && subPropInfo.SetMethod != null && subPropInfo.SetMethod.IsPublic)
+                            if (entityPropInfo != null && dtoPropInfo != null && updatePropInfo != null
+                                && entityPropInfo.SetMethod != null && entityPropInfo.SetMethod.IsPublic)
                             {
                                 // The value is read through the SettleProjectDto property, so item
                                 // must be of that type or derived from it.
-                                var value = propInfo.GetValue(item); // 获取属性值
-                                subPropInfo.SetValue(b, value);
+                                var value = dtoPropInfo.GetValue(item); // 获取属性值
+                                entityPropInfo.SetValue(project, value);
                             }
                         }
                     }
@@ -80,21 +80,21 @@ namespace Sylavex.ProjectManagement.SettleProjects
                 foreach (var item in input.Dtos)
                 {
                     // Without Props the match is always by Id, whatever FlagGuid says.
-                    var b = query.FirstOrDefault(x => x.Id == item.Id);
-                    if (b != null)
+                    var project = query.FirstOrDefault(x => x.Id == item.Id);
+                    if (project != null)
                     {
                         // Maps the whole dto onto the tracked entity, overwriting every mapped
                         // field.
-                        ObjectMapper.Map(item, b);
-                        res.Add(b);
+                        ObjectMapper.Map(item, project);
+                        changeList.Add(project);
                     }
                 }
             }
 
-            await _repository.UpdateManyAsync(res);
+            await _repository.UpdateManyAsync(changeList);
 
-            var resDto = ObjectMapper.Map<List<SettleProject>, List<SettleProjectDto>>(res);
-            return new PagedResultDto<SettleProjectDto>(resDto.Count(), resDto);
+            var itemDtos = ObjectMapper.Map<List<SettleProject>, List<SettleProjectDto>>(changeList);
+            return new PagedResultDto<SettleProjectDto>(itemDtos.Count(), itemDtos);
         }
     }
 }

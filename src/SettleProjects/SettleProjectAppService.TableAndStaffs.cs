@@ -31,13 +31,13 @@ namespace Sylavex.ProjectManagement.SettleProjects
             var projectStaffs = (await _projectStaffRepository.GetQueryableAsync()).Where(x => x.ProjectId == id).ToList();
             List<SettleStaff> staffs = [];
 
-            var staffsRes = await _staffRepository.GetQueryableAsync();
+            var staffQuery = await _staffRepository.GetQueryableAsync();
 
             foreach (var item in projectStaffs)
             {
                 // Runs a separate query per project-staff row. A staff member linked twice to the
                 // project is added twice, and links to missing staff are dropped.
-                var staff = staffsRes.FirstOrDefault(x => x.Id == item.StaffId);
+                var staff = staffQuery.FirstOrDefault(x => x.Id == item.StaffId);
 
                 if (staff != null)
                 {
@@ -51,20 +51,20 @@ namespace Sylavex.ProjectManagement.SettleProjects
         // 获取项目结算人员
         public async Task<List<SettleStaffDto>> GetSettleStaffsAsync(Guid id)
         {
-            var staffsRes = await _assignmentStaffRepository.GetQueryableAsync();
+            var assignmentStaffQuery = await _assignmentStaffRepository.GetQueryableAsync();
 
             // Grouping by StaffId yields each assigned staff member once, even when they have
             // several assignment rows for this project.
-            var grouped = staffsRes.Where(x => x.ProjectId == id).GroupBy(x => x.StaffId);
+            var grouped = assignmentStaffQuery.Where(x => x.ProjectId == id).GroupBy(x => x.StaffId);
             List<SettleStaff> staffList = [];
 
-            var staffsRes2 = await _staffRepository.GetQueryableAsync();
+            var staffQuery = await _staffRepository.GetQueryableAsync();
 
             foreach (var group in grouped)
             {
                 // One lookup per group; a StaffId with no matching staff row is skipped, so the
                 // result can be shorter than the number of groups.
-                var staff = staffsRes2.FirstOrDefault(x => x.Id == group.Key);
+                var staff = staffQuery.FirstOrDefault(x => x.Id == group.Key);
 
                 if (staff != null)
                 {
