@@ -83,9 +83,9 @@ namespace Sylavex.ProjectManagement.SettleAssignmentStaffs
             var query = await _repository.GetQueryableAsync().ConfigureAwait(false);
             query = query.Where(x => x.AssignmentId == assignmentId);
             var staffGroup = query.GroupBy(x => x.StaffId);
-            foreach (var assignstaff in staffGroup)
+            foreach (var staffRows in staffGroup)
             {
-                var yearGroup = assignstaff.GroupBy(x => x.Year);
+                var yearGroup = staffRows.GroupBy(x => x.Year);
                 foreach (var year in yearGroup)
                 {
                     var monthGroup = year.GroupBy(x => x.Month);
@@ -95,14 +95,14 @@ namespace Sylavex.ProjectManagement.SettleAssignmentStaffs
                         // row is folded into it and then deleted.
                         if (month.Count() > 1)
                         {
-                             var staff = month.ElementAt(0);
+                             var first = month.ElementAt(0);
                             for (var i = 1; i < month.Count(); i++)
                             {
                                 var merge = month.ElementAt(i);
                                 mergeList.Add(merge);
                                 // Hours are stored as bit flags, so a bitwise OR keeps every slot
                                 // set in either row; a slot booked in both rows is counted once.
-                                staff.LogAssignment = SylavexClassLibrary.BitLogicOr(staff.LogAssignment, merge.LogAssignment);
+                                first.LogAssignment = SylavexClassLibrary.BitLogicOr(first.LogAssignment, merge.LogAssignment);
                             }
                         }
                     }
@@ -182,22 +182,22 @@ namespace Sylavex.ProjectManagement.SettleAssignmentStaffs
 
             // The condition is true only when CascadeId is empty; a CascadeId supplied by the
             // caller is kept as it is.
-            if (!string.IsNullOrEmpty(input.CascadeId) == false && input.ProjectId != null)
+            if (string.IsNullOrEmpty(input.CascadeId) && input.ProjectId != null)
             {
-                var cascadeIdQuery = await _settleProjectRepository.GetListAsync(x => x.Id == input.ProjectId).ConfigureAwait(false);
-                var cascadeIdProject = cascadeIdQuery.FirstOrDefault();
+                var projects = await _settleProjectRepository.GetListAsync(x => x.Id == input.ProjectId).ConfigureAwait(false);
+                var project = projects.FirstOrDefault();
 
-                if (cascadeIdProject != null)
+                if (project != null)
                 {
                     // A new record takes its project's cascade id, so cascade filtering also
                     // applies to it.
-                    input.CascadeId = cascadeIdProject.CascadeId;
+                    input.CascadeId = project.CascadeId;
                 } 
             }
             // The settle check runs after the cascade lookup, and a settled project makes this
             // return null instead of throwing.
-            var bLock = await _commonAppService.GetProjectSettleStatus(input.ProjectId).ConfigureAwait(false);
-            if (bLock) return null;
+            var flagSettle = await _commonAppService.GetProjectSettleStatus(input.ProjectId).ConfigureAwait(false);
+            if (flagSettle) return null;
             return await base.CreateAsync(input).ConfigureAwait(false);
         }
 

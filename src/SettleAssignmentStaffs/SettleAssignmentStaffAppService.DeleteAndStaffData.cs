@@ -43,8 +43,8 @@ namespace Sylavex.ProjectManagement.SettleAssignmentStaffs
             // An id outside the caller's cascade scope yields an empty query, so the call returns
             // silently rather than failing.
             if (query.Count() == 0) return;
-            var obj = query.FirstOrDefault(x => x.Id == id);
-            var isSettle = await _commonAppService.GetProjectSettleStatus(obj.ProjectId);
+            var assignmentStaff = query.FirstOrDefault(x => x.Id == id);
+            var isSettle = await _commonAppService.GetProjectSettleStatus(assignmentStaff.ProjectId);
             // A settled project keeps its assignment rows; the delete is skipped without an error.
             if (isSettle) return;
             await base.DeleteAsync(id);
@@ -60,27 +60,27 @@ namespace Sylavex.ProjectManagement.SettleAssignmentStaffs
         public async Task<List<SettleAssignmentStaffTableDto>> PostStaffData(Guid assignmentId, Guid staffId, int year, int logMonth)
         {
             var query = (await _assignmentRepository.GetQueryableAsync());
-            var obj = query.FirstOrDefault(x => x.Id == assignmentId);
+            var assignment = query.FirstOrDefault(x => x.Id == assignmentId);
             // An unknown work order returns null instead of an empty list.
-            if (obj == null) return null;
-            var input = new List<CreateUpdateSettleAssignmentStaffDto>();
+            if (assignment == null) return null;
+            var dtos = new List<CreateUpdateSettleAssignmentStaffDto>();
             // Each set bit of logMonth becomes one month number; any value above 12 is dropped
             // below, so only months 1 to 12 produce rows.
             var monthArr = SylavexClassLibrary.Bit1Get(logMonth);
-            foreach (var item in monthArr)
+            foreach (var month in monthArr)
             {
-                if (item > 12) continue;
-                var _obj = new CreateUpdateSettleAssignmentStaffDto();
-                _obj.Month = item;
-                _obj.ProjectId = obj.ProjectId;
-                _obj.AssignmentId = assignmentId;
-                _obj.Year = year;
-                _obj.StaffId = staffId;
-                input.Add(_obj);
+                if (month > 12) continue;
+                var dto = new CreateUpdateSettleAssignmentStaffDto();
+                dto.Month = month;
+                dto.ProjectId = assignment.ProjectId;
+                dto.AssignmentId = assignmentId;
+                dto.Year = year;
+                dto.StaffId = staffId;
+                dtos.Add(dto);
             };
            // All months are saved in one PostListAsync call, one record per month for the same staff
            // member and year.
-           var result = await PostListAsync(input);
+           var result = await PostListAsync(dtos);
             return ObjectMapper.Map<List<SettleAssignmentStaffDto>, List<SettleAssignmentStaffTableDto>>(result.Items.ToList());
         }
         /// <summary>
@@ -91,12 +91,12 @@ namespace Sylavex.ProjectManagement.SettleAssignmentStaffs
         [NonAction]
         public async Task<bool> EditBatch(List<SettleAssignmentStaffDto> input)
         {
-            var obj = ObjectMapper.Map<List<SettleAssignmentStaffDto>, List<SettleAssignmentStaff>>(input);
-            var query = obj.AsQueryable();
+            var items = ObjectMapper.Map<List<SettleAssignmentStaffDto>, List<SettleAssignmentStaff>>(input);
+            var query = items.AsQueryable();
             // Records outside the caller's scope are removed here, so only the filtered set is
             // deleted.
             query = await _commonAppService.FilterByCascadeIds(query, flagCascadeId);
-            foreach (var item in obj)
+            foreach (var item in items)
             {
                 var isSettle = await _commonAppService.GetProjectSettleStatus(item.ProjectId);
                 // If any record belongs to a settled project, nothing in the batch is deleted.

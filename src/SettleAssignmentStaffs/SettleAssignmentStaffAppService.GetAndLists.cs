@@ -31,8 +31,8 @@ namespace Sylavex.ProjectManagement.SettleAssignmentStaffs
             // Counting the id-filtered, cascade-filtered query decides visibility: a record that
             // exists but lies outside the caller's cascade scope yields null, the same as a
             // missing id.
-            var QueryObj = queryable.Count();
-            if (QueryObj == 0) return null;
+            var count = queryable.Count();
+            if (count == 0) return null;
 
             // Reloads through the base service only after the scope check passed, so the returned
             // record is one the caller may see.
@@ -75,12 +75,12 @@ namespace Sylavex.ProjectManagement.SettleAssignmentStaffs
             queryable = queryable.OrderBy(input.Sorting);
             // The total is counted after filtering but before Skip and Take, so it reflects every
             // matching row, not just the page.
-            var QueryObj_count = queryable.Count();
-            var queryObjs = queryable.Skip(input.SkipCount).Take(input.MaxResultCount).ToList();
+            var totalCount = queryable.Count();
+            var items = queryable.Skip(input.SkipCount).Take(input.MaxResultCount).ToList();
 
 
-            var dtos = ObjectMapper.Map<List<SettleAssignmentStaff>, List<SettleAssignmentStaffDto>>(queryObjs);
-            return new PagedResultDto<SettleAssignmentStaffDto>(QueryObj_count, dtos);
+            var dtos = ObjectMapper.Map<List<SettleAssignmentStaff>, List<SettleAssignmentStaffDto>>(items);
+            return new PagedResultDto<SettleAssignmentStaffDto>(totalCount, dtos);
         }
 
         /// <summary>
@@ -90,10 +90,10 @@ namespace Sylavex.ProjectManagement.SettleAssignmentStaffs
         {
             // Goes through GetListAsync so the dropdown list gets the same scoping, filters,
             // sorting and paging.
-            var dto = await GetListAsync(input);
+            var result = await GetListAsync(input);
 
-            var dtos = ObjectMapper.Map<List<SettleAssignmentStaffDto>, List<SettleAssignmentStaffSelectDto>>(dto.Items.ToList());
-            return new PagedResultDto<SettleAssignmentStaffSelectDto>(dto.TotalCount, dtos);
+            var itemDtos = ObjectMapper.Map<List<SettleAssignmentStaffDto>, List<SettleAssignmentStaffSelectDto>>(result.Items.ToList());
+            return new PagedResultDto<SettleAssignmentStaffSelectDto>(result.TotalCount, itemDtos);
         }
 
         /// <summary>
@@ -102,10 +102,10 @@ namespace Sylavex.ProjectManagement.SettleAssignmentStaffs
         public async Task<PagedResultDto<SettleAssignmentStaffTableDto>> GetTableListAsync(GetInputDto input)
         {
             // Shares GetListAsync as well; only the mapping to the table shape differs.
-            var dto = await GetListAsync(input);
+            var result = await GetListAsync(input);
 
-            var dtos = ObjectMapper.Map<List<SettleAssignmentStaffDto>, List<SettleAssignmentStaffTableDto>>(dto.Items.ToList());
-            return new PagedResultDto<SettleAssignmentStaffTableDto>(dto.TotalCount, dtos);
+            var itemDtos = ObjectMapper.Map<List<SettleAssignmentStaffDto>, List<SettleAssignmentStaffTableDto>>(result.Items.ToList());
+            return new PagedResultDto<SettleAssignmentStaffTableDto>(result.TotalCount, itemDtos);
         }
         #endregion
     }

@@ -32,7 +32,7 @@ public partial class SettleAssignmentStaffAppService :
             query = query.Where(x => x.Month == month);
         }
 
-        var assignmentRepo = await _assignmentRepository.GetQueryableAsync().ConfigureAwait(false);
+        var assignmentQuery = await _assignmentRepository.GetQueryableAsync().ConfigureAwait(false);
 
         // Executes the query here, so the mapping below works on loaded entities.
         var entities = query.ToList();
@@ -43,7 +43,7 @@ public partial class SettleAssignmentStaffAppService :
         {
             // Runs one query per record against the assignment table; a record whose assignment is
             // not found keeps its name, number and short project name as mapped.
-            var assignment = assignmentRepo.FirstOrDefault(x => x.Id == dto.AssignmentId);
+            var assignment = assignmentQuery.FirstOrDefault(x => x.Id == dto.AssignmentId);
             if (assignment != null)
             {
                 dto.AssignmentName = assignment.Name;

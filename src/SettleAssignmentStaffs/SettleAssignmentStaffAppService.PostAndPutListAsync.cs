@@ -39,8 +39,8 @@ namespace Sylavex.ProjectManagement.SettleAssignmentStaffs
             var isDone = await _commonAppService.GetProjectSettleStatus(project.Id);
             // Nothing is inserted once the project's settlement is done.
             if (isDone) return null;
-            var list = await _repository.GetQueryableAsync();
-            var staffs = await _staffRepository.GetQueryableAsync();
+            var query = await _repository.GetQueryableAsync();
+            var staffQuery = await _staffRepository.GetQueryableAsync();
             var copyList = new List<CreateUpdateSettleAssignmentStaffDto>();
             foreach (var dto in input)
             {
@@ -50,7 +50,7 @@ namespace Sylavex.ProjectManagement.SettleAssignmentStaffs
                 {
                     if (dto.StaffName != "")
                     {
-                        var staff = staffs.FirstOrDefault(x =>
+                        var staff = staffQuery.FirstOrDefault(x =>
                             x.Name == dto.StaffName && x.CompanyId == project.BuildCompanyId);
                         if (staff != null)
                         {
@@ -60,7 +60,7 @@ namespace Sylavex.ProjectManagement.SettleAssignmentStaffs
                 }
                 else
                 {
-                    var staff = staffs.FirstOrDefault(x =>
+                    var staff = staffQuery.FirstOrDefault(x =>
                         x.Id == dto.StaffId);
                     // An unknown id is cleared, so the item is dropped below.
                     if (staff != null) dto.StaffName = staff.Name;
@@ -69,14 +69,14 @@ namespace Sylavex.ProjectManagement.SettleAssignmentStaffs
                 dto.CascadeId = project.CascadeId;
                 // Duplicates are found by assignment, staff name, year and month against stored
                 // rows only; two identical items in the same input are both inserted.
-                var temp = list.FirstOrDefault(x => x.AssignmentId == dto.AssignmentId && x.StaffName == dto.StaffName && x.Year == dto.Year && x.Month == dto.Month);
+                var stored = query.FirstOrDefault(x => x.AssignmentId == dto.AssignmentId && x.StaffName == dto.StaffName && x.Year == dto.Year && x.Month == dto.Month);
                 // Only new items with a resolved staff id are kept.
-                if (temp == null && dto.StaffId != null) copyList.Add(dto);
+                if (stored == null && dto.StaffId != null) copyList.Add(dto);
             }
-            var data = ObjectMapper.Map<List<CreateUpdateSettleAssignmentStaffDto>, List<SettleAssignmentStaff>>(copyList);
-            await _repository.InsertManyAsync(data);
-            var result = ObjectMapper.Map<List<SettleAssignmentStaff>, List<SettleAssignmentStaffDto>>(data);
-            return new PagedResultDto<SettleAssignmentStaffDto>(result.Count(), result);
+            var items = ObjectMapper.Map<List<CreateUpdateSettleAssignmentStaffDto>, List<SettleAssignmentStaff>>(copyList);
+            await _repository.InsertManyAsync(items);
+            var itemDtos = ObjectMapper.Map<List<SettleAssignmentStaff>, List<SettleAssignmentStaffDto>>(items);
+            return new PagedResultDto<SettleAssignmentStaffDto>(itemDtos.Count(), itemDtos);
 
         }
         /// <summary>
@@ -88,85 +88,85 @@ namespace Sylavex.ProjectManagement.SettleAssignmentStaffs
         public async Task<PagedResultDto<SettleAssignmentStaffDto>> PutListAsync(PutListDto input)
         {
             // These are the only fields the bulk edit compares and copies.
-            var names = new string[] { "StaffName", "Cost", "RealDays", "Duty", "AchieveNum" };
-            var copyDate = new List<SettleAssignmentStaffDto>();
-            var data = new List<SettleAssignmentStaff>();
+            var props = new string[] { "StaffName", "Cost", "RealDays", "Duty", "AchieveNum" };
+            var changedDtos = new List<SettleAssignmentStaffDto>();
+            var changeList = new List<SettleAssignmentStaff>();
             
 
-            var list = await _repository.GetQueryableAsync();
-            list = await _commonAppService.FilterByCascadeIds(list, flagCascadeId);
-            var isTrue = false;
+            var query = await _repository.GetQueryableAsync();
+            query = await _commonAppService.FilterByCascadeIds(query, flagCascadeId);
+            var changed = false;
 
             foreach (var dto in input.Dtos)
             {
-                var temp = list.FirstOrDefault(x => x.Id == dto.Id);
+                var entity = query.FirstOrDefault(x => x.Id == dto.Id);
                 // Ids that are not found are skipped silently.
-                if (temp == null) continue;
+                if (entity == null) continue;
                 // A settled project keeps its records unchanged.
-                if (await _commonAppService.GetProjectSettleStatus(temp.ProjectId)) continue;
-                foreach (var name in names)
+                if (await _commonAppService.GetProjectSettleStatus(entity.ProjectId)) continue;
+                foreach (var prop in props)
                 {
-                    if (name == "StaffName")
+                    if (prop == "StaffName")
                     {
-                        if (dto.StaffName != temp.StaffName)
+                        if (dto.StaffName != entity.StaffName)
                         {
-                            temp.StaffName = dto.StaffName;
-                            isTrue = true;
+                            entity.StaffName = dto.StaffName;
+                            changed = true;
                         }
                     }
                     else
                     {
-                        var prop = typeof(SettleAssignmentStaffDto).GetProperty(name);
-                        var prop1 = typeof(SettleAssignmentStaff).GetProperty(name);
+                        var dtoProp = typeof(SettleAssignmentStaffDto).GetProperty(prop);
+                        var entityProp = typeof(SettleAssignmentStaff).GetProperty(prop);
                         // Both values are converted to the entity property's type before
                         // comparing, so a DTO value of a different numeric type still compares
                         // equal when the amounts match.
-                        dynamic x = Convert.ChangeType(prop.GetValue(dto, null), prop1.PropertyType);
-                        dynamic y = Convert.ChangeType(prop1.GetValue(temp, null), prop1.PropertyType);
-                        if (x != y)
+                        dynamic dtoValue = Convert.ChangeType(dtoProp.GetValue(dto, null), entityProp.PropertyType);
+                        dynamic entityValue = Convert.ChangeType(entityProp.GetValue(entity, null), entityProp.PropertyType);
+                        if (dtoValue != entityValue)
                         {
                             // The entity is overwritten with the DTO value, converted to the
                             // entity property's type.
-                            prop1.SetValue(temp, Convert.ChangeType(prop.GetValue(dto, null), prop1.PropertyType));
-                            isTrue = true;
-                            if (name == "Cost")
+                            entityProp.SetValue(entity, Convert.ChangeType(dtoProp.GetValue(dto, null), entityProp.PropertyType));
+                            changed = true;
+                            if (prop == "Cost")
                             {
                                 if (dto.StaffId == null)
                                 {
                                     // With no StaffId, staff are looked up by name alone, with no
                                     // company filter; only a name held by one staff member gives an id.
-                                    var staff = await _staffRepository.GetListAsync(x => x.Name == temp.StaffName);
-                                    if (staff.Count == 1) dto.StaffId = staff[0].Id;
+                                    var staffs = await _staffRepository.GetListAsync(x => x.Name == entity.StaffName);
+                                    if (staffs.Count == 1) dto.StaffId = staffs[0].Id;
                                 }
                                 // A changed Cost adds the entity here and again below, so the same
                                 // entity can appear twice in the update list.
-                                data.Add(temp);
+                                changeList.Add(entity);
                             }
-                            if (name == "RealDays")
+                            if (prop == "RealDays")
                             {
-                                // Cost is handled before RealDays in the names order, so a cost
+                                // Cost is handled before RealDays in the props order, so a cost
                                 // recalculated here updates only the returned DTO; the entity
                                 // keeps the cost written in the Cost step. Example: 3 real days at
                                 // a daily pay of 200 gives 600.
-                                if (dto.Cost != temp.Cost) dto.Cost = dto.RealDays * temp.DailyPay;
+                                if (dto.Cost != entity.Cost) dto.Cost = dto.RealDays * entity.DailyPay;
                             }
 
                         }
                     }
                 }
-                if (isTrue)
+                if (changed)
                 {
-                    data.Add(temp);
-                    dto.CascadeId = temp.CascadeId;
-                    copyDate.Add(dto);
+                    changeList.Add(entity);
+                    dto.CascadeId = entity.CascadeId;
+                    changedDtos.Add(dto);
                 }
                 // The change flag is reset for each record.
-                isTrue = false;
+                changed = false;
             }
             // Only the records that changed are saved, and the returned page holds only their
             // DTOs.
-            await _repository.UpdateManyAsync(data);
-            return new PagedResultDto<SettleAssignmentStaffDto>(copyDate.Count(), copyDate);
+            await _repository.UpdateManyAsync(changeList);
+            return new PagedResultDto<SettleAssignmentStaffDto>(changedDtos.Count(), changedDtos);
         }
 
     }

@@ -25,9 +25,9 @@ namespace Sylavex.ProjectManagement.SettleAssignmentStaffs
         /// </summary>
         public async Task<PagedResultDto<SettleAssignmentStaffDto>> UpdateRangeAsync(PutListDto input)
         {
-            string[] Props = input.Props;
-            var Dtos = input.Dtos;
-            List<SettleAssignmentStaff> update = new List<SettleAssignmentStaff>();
+            string[] props = input.Props;
+            var dtos = input.Dtos;
+            List<SettleAssignmentStaff> changeList = new List<SettleAssignmentStaff>();
             var queryable = await _repository.GetQueryableAsync();
 
             // Restricts lookups to records the user may see; an id outside this filter is skipped
@@ -35,31 +35,31 @@ namespace Sylavex.ProjectManagement.SettleAssignmentStaffs
             queryable = await _commonAppService.FilterByCascadeIds(queryable, flagCascadeId);
 
             // An empty Dtos has no project, which counts as not settled.
-            var ProjectSettleState = await _commonAppService.GetProjectSettleStatus(Dtos.FirstOrDefault()?.ProjectId);
-            if (ProjectSettleState)
+            var flagSettle = await _commonAppService.GetProjectSettleStatus(dtos.FirstOrDefault()?.ProjectId);
+            if (flagSettle)
             {
                 return null;
             }
 
             // With Props, only the named fields are copied; without it, the whole DTO is mapped
             // onto the entity.
-            if (Props != null)
+            if (props != null)
             {
                 var entityType = typeof(SettleAssignmentStaff);
                 var dtoType = typeof(SettleAssignmentStaffDto);                
-                foreach (var item in Dtos)
+                foreach (var item in dtos)
                 { 
-                    var obj = queryable.FirstOrDefault(x => x.Id == item.Id);
+                    var entity = queryable.FirstOrDefault(x => x.Id == item.Id);
                     // Skips the record when its current project is settled, or when it is being
                     // moved to a different project that is settled.
-                    if (obj != null
-                        && !await _commonAppService.GetProjectSettleStatus(obj.ProjectId)
-                        && (Equals(item.ProjectId, obj.ProjectId) || !await _commonAppService.GetProjectSettleStatus(item.ProjectId)))
+                    if (entity != null
+                        && !await _commonAppService.GetProjectSettleStatus(entity.ProjectId)
+                        && (Equals(item.ProjectId, entity.ProjectId) || !await _commonAppService.GetProjectSettleStatus(item.ProjectId)))
                     {                        
-                        update.Add(obj);
+                        changeList.Add(entity);
 
                       
-                        foreach (var prop in Props)
+                        foreach (var prop in props)
                         {
                             var entityProperty = entityType.GetProperty(prop);
                             var dtoProperty = dtoType.GetProperty(prop);
@@ -74,7 +74,7 @@ namespace Sylavex.ProjectManagement.SettleAssignmentStaffs
                               
                                 // Throws if the DTO property's type cannot be assigned to the
                                 // entity property's type.
-                                entityProperty.SetValue(obj, value);
+                                entityProperty.SetValue(entity, value);
                             }
                         }
                     }
@@ -82,27 +82,27 @@ namespace Sylavex.ProjectManagement.SettleAssignmentStaffs
             }
             else
             {
-                foreach (var dto in Dtos)
+                foreach (var dto in dtos)
                 {
-                    var obj = queryable.FirstOrDefault(x => x.Id == dto.Id);
-                    if (obj != null
-                        && !await _commonAppService.GetProjectSettleStatus(obj.ProjectId)
-                        && (Equals(dto.ProjectId, obj.ProjectId) || !await _commonAppService.GetProjectSettleStatus(dto.ProjectId)))
+                    var entity = queryable.FirstOrDefault(x => x.Id == dto.Id);
+                    if (entity != null
+                        && !await _commonAppService.GetProjectSettleStatus(entity.ProjectId)
+                        && (Equals(dto.ProjectId, entity.ProjectId) || !await _commonAppService.GetProjectSettleStatus(dto.ProjectId)))
                     {
-                        ObjectMapper.Map(dto, obj);
-                        update.Add(obj);
+                        ObjectMapper.Map(dto, entity);
+                        changeList.Add(entity);
                     }
                 }
             }
 
 
             // Saves all collected records in one call; an empty list makes no change.
-            await _repository.UpdateManyAsync(update);
-            var items = ObjectMapper.Map<List<SettleAssignmentStaff>, List<SettleAssignmentStaffDto>>(update);
+            await _repository.UpdateManyAsync(changeList);
+            var itemDtos = ObjectMapper.Map<List<SettleAssignmentStaff>, List<SettleAssignmentStaffDto>>(changeList);
 
 
             PagedResultDto<SettleAssignmentStaffDto> result = new PagedResultDto<SettleAssignmentStaffDto>(
-            items.Count(), items
+            itemDtos.Count(), itemDtos
             );
             return result;
         }
@@ -125,8 +125,8 @@ namespace Sylavex.ProjectManagement.SettleAssignmentStaffs
             var current = queryable.FirstOrDefault(x => x.Id == id);
 
             // Checks the stored project, then the project the record moves to.
-            var ProjectSettleState = await _commonAppService.GetProjectSettleStatus(current.ProjectId) || await _commonAppService.GetProjectSettleStatus(input.ProjectId);
-            if (ProjectSettleState)
+            var flagSettle = await _commonAppService.GetProjectSettleStatus(current.ProjectId) || await _commonAppService.GetProjectSettleStatus(input.ProjectId);
+            if (flagSettle)
             {
                 return null;
             }

@@ -132,7 +132,7 @@ namespace Sylavex.ProjectManagement.SettleAssignmentStaffs
                     }
                 }
             }
-            await _repository.UpdateManyAsync(changeList).ConfigureAwait(false); ;
+            await _repository.UpdateManyAsync(changeList).ConfigureAwait(false);
             var itemDtos = ObjectMapper.Map<List<SettleAssignmentStaff>, List<SettleAssignmentStaffDto>>(changeList);
             return new PagedResultDto<SettleAssignmentStaffDto>(itemDtos.Count(), itemDtos);
         }
@@ -194,13 +194,13 @@ namespace Sylavex.ProjectManagement.SettleAssignmentStaffs
             var staffGroup = items.GroupBy(x => x.StaffName);
             var staffList = (await _staffRepository.GetQueryableAsync().ConfigureAwait(false)).ToList();
             var nameList = new List<string>();
-            foreach (var staffg in staffGroup)
+            foreach (var nameGroup in staffGroup)
             {
-                nameList.Add(staffg.Key);
-                var staf = staffList.FirstOrDefault(x => x.Name == staffg.Key);
-                if (staf == null) continue;
-                foreach (var assignstaf in staffg)
-                    assignstaf.StaffId = staf.Id;
+                nameList.Add(nameGroup.Key);
+                var staff = staffList.FirstOrDefault(x => x.Name == nameGroup.Key);
+                if (staff == null) continue;
+                foreach (var assignStaff in nameGroup)
+                    assignStaff.StaffId = staff.Id;
             }
 
             return nameList;
@@ -222,10 +222,10 @@ namespace Sylavex.ProjectManagement.SettleAssignmentStaffs
             if (assignStaffList.Any())
             {
                 
-                foreach (var assignstaff in assignStaffList)
+                foreach (var assignStaff in assignStaffList)
                 {
                     //结算项目中工作情况
-                    result = SylavexClassLibrary.BitLogicOr(result, assignstaff.LogAssignment);
+                    result = SylavexClassLibrary.BitLogicOr(result, assignStaff.LogAssignment);
 
                 }
             }
@@ -241,18 +241,18 @@ namespace Sylavex.ProjectManagement.SettleAssignmentStaffs
         /// <returns></returns>
         public async Task<List<SettleAssignmentStaffDto>> GetOtherLogWorkByProject(Guid projectId,int year,int month)
         {
-            var psQuery = await _projectStaffRepository.GetQueryableAsync().ConfigureAwait(false);
-            psQuery = psQuery.Where(x => x.ProjectId == projectId);
+            var projectStaffQuery = await _projectStaffRepository.GetQueryableAsync().ConfigureAwait(false);
+            projectStaffQuery = projectStaffQuery.Where(x => x.ProjectId == projectId);
             var staffQuery = await _staffRepository.GetQueryableAsync().ConfigureAwait(false);
             
             var query = await _repository.GetQueryableAsync().ConfigureAwait(false);
             
             var dtos = new List<SettleAssignmentStaffDto>();
-            foreach (var pstaff in psQuery)
+            foreach (var projectStaff in projectStaffQuery)
             {
                 var dto = new SettleAssignmentStaffDto
                 {
-                    StaffId = pstaff.StaffId,
+                    StaffId = projectStaff.StaffId,
                     Year = year,
                     Month = month
                 };
@@ -266,11 +266,11 @@ namespace Sylavex.ProjectManagement.SettleAssignmentStaffs
                 if (assignStaffList.Any())
                 {
                     
-                    foreach (var assignstaff in assignStaffList)
+                    foreach (var assignStaff in assignStaffList)
                     {
                         
                         //结算项目中工作情况
-                        dto.LogAssignment = SylavexClassLibrary.BitLogicOr(dto.LogAssignment, assignstaff.LogAssignment);
+                        dto.LogAssignment = SylavexClassLibrary.BitLogicOr(dto.LogAssignment, assignStaff.LogAssignment);
                     }
                     
                 }
@@ -290,8 +290,8 @@ namespace Sylavex.ProjectManagement.SettleAssignmentStaffs
         /// <returns></returns>
         public async Task<List<SettleAssignmentStaffDto>> GetOtherPeriodLogWorkByProject(Guid projectId,DateTime? startDate=null,DateTime? endDate = null,bool flagContainProject=true)
         {
-            var psQuery = await _projectStaffRepository.GetQueryableAsync().ConfigureAwait(false);
-            psQuery = psQuery.Where(x => x.ProjectId == projectId);
+            var projectStaffQuery = await _projectStaffRepository.GetQueryableAsync().ConfigureAwait(false);
+            projectStaffQuery = projectStaffQuery.Where(x => x.ProjectId == projectId);
             var staffQuery = await _staffRepository.GetQueryableAsync().ConfigureAwait(false);
 
             if (startDate == null || endDate == null)
@@ -314,11 +314,11 @@ namespace Sylavex.ProjectManagement.SettleAssignmentStaffs
             query = query.Where(x => new DateTime(x.Year, x.Month, 1) <= new DateTime(((DateTime)endDate).Year, ((DateTime)endDate).Month, 1));
 
             var dtos = new List<SettleAssignmentStaffDto>();
-            foreach (var pstaff in psQuery)
+            foreach (var projectStaff in projectStaffQuery)
             {
-                var staff = staffQuery.FirstOrDefault(x => x.Id == pstaff.StaffId);
+                var staff = staffQuery.FirstOrDefault(x => x.Id == projectStaff.StaffId);
 
-                var assignmentStaffs = query.Where(x => x.StaffId == pstaff.StaffId);
+                var assignmentStaffs = query.Where(x => x.StaffId == projectStaff.StaffId);
                 var yearGroup = assignmentStaffs.GroupBy(x => x.Year);
                 foreach (var year in yearGroup)
                 {
@@ -327,7 +327,7 @@ namespace Sylavex.ProjectManagement.SettleAssignmentStaffs
                     {
                         var dto = new SettleAssignmentStaffDto
                         {
-                            StaffId = pstaff.StaffId,
+                            StaffId = projectStaff.StaffId,
                             StaffName = staff?.Name,
                             Year = year.Key,
                             Month = month.Key
@@ -337,10 +337,10 @@ namespace Sylavex.ProjectManagement.SettleAssignmentStaffs
                         dtos.Add(dto);
                         if (month.Any())
                         {
-                            foreach (var assignstaff in month)
+                            foreach (var assignStaff in month)
                             {
                                 //结算项目中工作情况
-                                dto.LogAssignment = SylavexClassLibrary.BitLogicOr(dto.LogAssignment, assignstaff.LogAssignment);
+                                dto.LogAssignment = SylavexClassLibrary.BitLogicOr(dto.LogAssignment, assignStaff.LogAssignment);
                             }
                         }
                     }
@@ -383,10 +383,10 @@ namespace Sylavex.ProjectManagement.SettleAssignmentStaffs
                 if (otherAssignStaffList.Any())
                 {
                     
-                    foreach (var assignstaff in otherAssignStaffList)
+                    foreach (var assignStaff in otherAssignStaffList)
                     {
                         //结算项目中工作情况
-                        resultMonth = SylavexClassLibrary.BitLogicOr(resultMonth, assignstaff.LogAssignment);
+                        resultMonth = SylavexClassLibrary.BitLogicOr(resultMonth, assignStaff.LogAssignment);
 
                     }
                 }
