@@ -57,8 +57,8 @@ namespace Sylavex.ProjectManagement.SettleStaffWorkDiarys
             {
                 // Only the first stored log for this staff member and year is merged into; further
                 // duplicates are left for CheckDuplicates to fold together.
-                var result = query.FirstOrDefault(x => x.StaffId == dto.StaffId && x.Year == dto.Year);
-                if (result == null)
+                var stored = query.FirstOrDefault(x => x.StaffId == dto.StaffId && x.Year == dto.Year);
+                if (stored == null)
                 {
                     postDtos.Add(dto);
                 }
@@ -67,15 +67,15 @@ namespace Sylavex.ProjectManagement.SettleStaffWorkDiarys
                     // The new flags are mapped onto a detached entity and OR-merged with the
                     // stored row, so days already recorded from other projects are kept rather
                     // than overwritten.
-                    var firstitem = ObjectMapper.Map<CreateUpdateSettleStaffWorkDiaryDto, SettleStaffWorkDiary>(dto);
-                    StaffLogicOr(firstitem, result);
-                    var dtoResult = ObjectMapper.Map<SettleStaffWorkDiary, CreateUpdateSettleStaffWorkDiaryDto>(firstitem);
+                    var diary = ObjectMapper.Map<CreateUpdateSettleStaffWorkDiaryDto, SettleStaffWorkDiary>(dto);
+                    StaffLogicOr(diary, stored);
+                    var dtoResult = ObjectMapper.Map<SettleStaffWorkDiary, CreateUpdateSettleStaffWorkDiaryDto>(diary);
                     // The stored log keeps its cascade id and company.
-                    dtoResult.CascadeId = result.CascadeId;
-                    dtoResult.CompanyId = result.CompanyId;
+                    dtoResult.CascadeId = stored.CascadeId;
+                    dtoResult.CompanyId = stored.CompanyId;
                     // This maps onto the tracked entity, and the change is persisted only when the
                     // unit of work saves it; putDtos is never filled or sent.
-                    ObjectMapper.Map(dtoResult, result);
+                    ObjectMapper.Map(dtoResult, stored);
                 }
             }
             // Only logs with no stored row are inserted in bulk; existing rows were changed in
@@ -84,7 +84,7 @@ namespace Sylavex.ProjectManagement.SettleStaffWorkDiarys
             return true;
         }
 
-        private async Task<bool> TestDup()
+        private async Task<bool> SaveByAllProjects()
         {
             var projects = await _settleProjectRepository.GetQueryableAsync().ConfigureAwait(false);
             foreach (var project in projects)
@@ -206,8 +206,8 @@ namespace Sylavex.ProjectManagement.SettleStaffWorkDiarys
             var postDtos = new List<CreateUpdateSettleStaffWorkDiaryDto>();
             foreach (var dto in itemDtos)
             {
-                var result = query.FirstOrDefault(x => x.StaffId == dto.StaffId && x.Year == dto.Year);
-                if (result == null)
+                var stored = query.FirstOrDefault(x => x.StaffId == dto.StaffId && x.Year == dto.Year);
+                if (stored == null)
                 {
                     postDtos.Add(dto);
                 }
@@ -215,12 +215,12 @@ namespace Sylavex.ProjectManagement.SettleStaffWorkDiarys
                 {
                     // Unlike SaveByProject, the stored row is not OR-merged: the rebuilt log
                     // replaces its flags and sums for the whole year.
-                    var firstitem = ObjectMapper.Map<CreateUpdateSettleStaffWorkDiaryDto, SettleStaffWorkDiary>(dto);
-                    var dtoResult = ObjectMapper.Map<SettleStaffWorkDiary, CreateUpdateSettleStaffWorkDiaryDto>(firstitem);
+                    var diary = ObjectMapper.Map<CreateUpdateSettleStaffWorkDiaryDto, SettleStaffWorkDiary>(dto);
+                    var dtoResult = ObjectMapper.Map<SettleStaffWorkDiary, CreateUpdateSettleStaffWorkDiaryDto>(diary);
                     // The company is set explicitly so the stored row moves under the requested
                     // company.
                     dtoResult.CompanyId = companyId;
-                    ObjectMapper.Map(dtoResult, result);
+                    ObjectMapper.Map(dtoResult, stored);
                 }
             }
             if (postDtos.Count() > 0) await PostList(postDtos).ConfigureAwait(false);
@@ -241,17 +241,17 @@ namespace Sylavex.ProjectManagement.SettleStaffWorkDiarys
             List<SettleStaffWorkDiary> dupDeletes = new();
             foreach (var group in groups)
             {
-                var gyears = group.GroupBy(x => x.Year);
-                foreach (var gyear in gyears)
+                var yearGroups = group.GroupBy(x => x.Year);
+                foreach (var yearGroup in yearGroups)
                 {
                     // A group with one row is left untouched; only real duplicates are merged.
-                    if (gyear.Count() > 1)
+                    if (yearGroup.Count() > 1)
                     {
                         // The first row the query returns is the one kept; the grouping sets no
                         // order, so which duplicate survives is not fixed.
-                        var firstitem = gyear.FirstOrDefault();
+                        var firstitem = yearGroup.FirstOrDefault();
                         dupItems.Add(firstitem);
-                        var delItems = gyear.Where(x => x.Id != firstitem.Id);
+                        var delItems = yearGroup.Where(x => x.Id != firstitem.Id);
                         foreach (var del in delItems)
                         {
                             // Each duplicate's flags are OR-merged into the kept row before it is

@@ -21,32 +21,32 @@ namespace Sylavex.ProjectManagement.SettleStaffWorkDiarys
     public partial class SettleStaffWorkDiaryAppService : CrudAppService<SettleStaffWorkDiary, SettleStaffWorkDiaryDto, Guid, GetInputDto, CreateUpdateSettleStaffWorkDiaryDto, CreateUpdateSettleStaffWorkDiaryDto>, ISettleStaffWorkDiaryAppService
     {
 
-        private void StaffLogicOr(SettleStaffWorkDiary firstitem, SettleStaffWorkDiary del)
+        private void StaffLogicOr(SettleStaffWorkDiary diary, SettleStaffWorkDiary other)
         {
-            firstitem.LogJanuary = SylavexClassLibrary.BitLogicOr(firstitem.LogJanuary, del.LogJanuary);
-            firstitem.LogFebruary = SylavexClassLibrary.BitLogicOr(firstitem.LogFebruary, del.LogFebruary);
-            firstitem.LogMarch = SylavexClassLibrary.BitLogicOr(firstitem.LogMarch, del.LogMarch);
-            firstitem.LogApril = SylavexClassLibrary.BitLogicOr(firstitem.LogApril, del.LogApril);
-            firstitem.LogMay = SylavexClassLibrary.BitLogicOr(firstitem.LogMay, del.LogMay);
-            firstitem.LogJune = SylavexClassLibrary.BitLogicOr(firstitem.LogJune, del.LogJune);
-            firstitem.LogJuly = SylavexClassLibrary.BitLogicOr(firstitem.LogJuly, del.LogJuly);
-            firstitem.LogAugust = SylavexClassLibrary.BitLogicOr(firstitem.LogAugust, del.LogAugust);
-            firstitem.LogSeptember = SylavexClassLibrary.BitLogicOr(firstitem.LogSeptember, del.LogSeptember);
-            firstitem.LogOctober = SylavexClassLibrary.BitLogicOr(firstitem.LogOctober, del.LogOctober);
-            firstitem.LogNovember = SylavexClassLibrary.BitLogicOr(firstitem.LogNovember, del.LogNovember);
-            firstitem.LogDecember = SylavexClassLibrary.BitLogicOr(firstitem.LogDecember, del.LogDecember);
-            firstitem.WorkJanuarySum = SylavexClassLibrary.Bit1Get(firstitem.LogJanuary).Count();
-            firstitem.WorkFebruarySum = SylavexClassLibrary.Bit1Get(firstitem.LogFebruary).Count();
-            firstitem.WorkMarchSum = SylavexClassLibrary.Bit1Get(firstitem.LogMarch).Count();
-            firstitem.WorkAprilSum = SylavexClassLibrary.Bit1Get(firstitem.LogApril).Count();
-            firstitem.WorkMaySum = SylavexClassLibrary.Bit1Get(firstitem.LogMay).Count();
-            firstitem.WorkJuneSum = SylavexClassLibrary.Bit1Get(firstitem.LogJune).Count();
-            firstitem.WorkJulySum = SylavexClassLibrary.Bit1Get(firstitem.LogJuly).Count();
-            firstitem.WorkAugustSum = SylavexClassLibrary.Bit1Get(firstitem.LogAugust).Count();
-            firstitem.WorkSeptemberSum = SylavexClassLibrary.Bit1Get(firstitem.LogSeptember).Count();
-            firstitem.WorkOctoberSum = SylavexClassLibrary.Bit1Get(firstitem.LogOctober).Count();
-            firstitem.WorkNovemberSum = SylavexClassLibrary.Bit1Get(firstitem.LogNovember).Count();
-            firstitem.WorkDecemberSum = SylavexClassLibrary.Bit1Get(firstitem.LogDecember).Count();
+            diary.LogJanuary = SylavexClassLibrary.BitLogicOr(diary.LogJanuary, other.LogJanuary);
+            diary.LogFebruary = SylavexClassLibrary.BitLogicOr(diary.LogFebruary, other.LogFebruary);
+            diary.LogMarch = SylavexClassLibrary.BitLogicOr(diary.LogMarch, other.LogMarch);
+            diary.LogApril = SylavexClassLibrary.BitLogicOr(diary.LogApril, other.LogApril);
+            diary.LogMay = SylavexClassLibrary.BitLogicOr(diary.LogMay, other.LogMay);
+            diary.LogJune = SylavexClassLibrary.BitLogicOr(diary.LogJune, other.LogJune);
+            diary.LogJuly = SylavexClassLibrary.BitLogicOr(diary.LogJuly, other.LogJuly);
+            diary.LogAugust = SylavexClassLibrary.BitLogicOr(diary.LogAugust, other.LogAugust);
+            diary.LogSeptember = SylavexClassLibrary.BitLogicOr(diary.LogSeptember, other.LogSeptember);
+            diary.LogOctober = SylavexClassLibrary.BitLogicOr(diary.LogOctober, other.LogOctober);
+            diary.LogNovember = SylavexClassLibrary.BitLogicOr(diary.LogNovember, other.LogNovember);
+            diary.LogDecember = SylavexClassLibrary.BitLogicOr(diary.LogDecember, other.LogDecember);
+            diary.WorkJanuarySum = SylavexClassLibrary.Bit1Get(diary.LogJanuary).Count();
+            diary.WorkFebruarySum = SylavexClassLibrary.Bit1Get(diary.LogFebruary).Count();
+            diary.WorkMarchSum = SylavexClassLibrary.Bit1Get(diary.LogMarch).Count();
+            diary.WorkAprilSum = SylavexClassLibrary.Bit1Get(diary.LogApril).Count();
+            diary.WorkMaySum = SylavexClassLibrary.Bit1Get(diary.LogMay).Count();
+            diary.WorkJuneSum = SylavexClassLibrary.Bit1Get(diary.LogJune).Count();
+            diary.WorkJulySum = SylavexClassLibrary.Bit1Get(diary.LogJuly).Count();
+            diary.WorkAugustSum = SylavexClassLibrary.Bit1Get(diary.LogAugust).Count();
+            diary.WorkSeptemberSum = SylavexClassLibrary.Bit1Get(diary.LogSeptember).Count();
+            diary.WorkOctoberSum = SylavexClassLibrary.Bit1Get(diary.LogOctober).Count();
+            diary.WorkNovemberSum = SylavexClassLibrary.Bit1Get(diary.LogNovember).Count();
+            diary.WorkDecemberSum = SylavexClassLibrary.Bit1Get(diary.LogDecember).Count();
         }
         public async override Task<SettleStaffWorkDiaryDto> CreateAsync(CreateUpdateSettleStaffWorkDiaryDto input)
         {
@@ -104,34 +104,34 @@ namespace Sylavex.ProjectManagement.SettleStaffWorkDiarys
             query = await _commonAppService.FilterByCascadeIds(query, flagCascadeId);
             foreach (SettleStaffWorkDiaryDto item in input)
             {
-                SettleStaffWorkDiary firstitem = query.FirstOrDefault(x => x.Id == item.Id);
-                if (firstitem == null) continue;
-                firstitem.LogJanuary = item.LogJanuary;
-                firstitem.LogFebruary = item.LogFebruary;
-                firstitem.LogMarch = item.LogMarch;
-                firstitem.LogApril = item.LogApril;
-                firstitem.LogMay = item.LogMay;
-                firstitem.LogJune = item.LogJune;
-                firstitem.LogJuly = item.LogJuly;
-                firstitem.LogAugust = item.LogAugust;
-                firstitem.LogSeptember = item.LogSeptember;
-                firstitem.LogOctober = item.LogOctober;
-                firstitem.LogNovember = item.LogNovember;
-                firstitem.LogDecember = item.LogDecember;
-                firstitem.WorkJanuarySum = SylavexClassLibrary.Bit1Get(item.LogJanuary).Count();
-                firstitem.WorkFebruarySum = SylavexClassLibrary.Bit1Get(item.LogFebruary).Count();
-                firstitem.WorkMarchSum = SylavexClassLibrary.Bit1Get(item.LogMarch).Count();
-                firstitem.WorkAprilSum = SylavexClassLibrary.Bit1Get(item.LogApril).Count();
-                firstitem.WorkMaySum = SylavexClassLibrary.Bit1Get(item.LogMay).Count();
-                firstitem.WorkJuneSum = SylavexClassLibrary.Bit1Get(item.LogJune).Count();
-                firstitem.WorkJulySum = SylavexClassLibrary.Bit1Get(item.LogJuly).Count();
-                firstitem.WorkAugustSum = SylavexClassLibrary.Bit1Get(item.LogAugust).Count();
-                firstitem.WorkSeptemberSum = SylavexClassLibrary.Bit1Get(item.LogSeptember).Count();
-                firstitem.WorkOctoberSum = SylavexClassLibrary.Bit1Get(item.LogOctober).Count();
-                firstitem.WorkNovemberSum = SylavexClassLibrary.Bit1Get(item.LogNovember).Count();
-                firstitem.WorkDecemberSum = SylavexClassLibrary.Bit1Get(item.LogDecember).Count();
+                SettleStaffWorkDiary diary = query.FirstOrDefault(x => x.Id == item.Id);
+                if (diary == null) continue;
+                diary.LogJanuary = item.LogJanuary;
+                diary.LogFebruary = item.LogFebruary;
+                diary.LogMarch = item.LogMarch;
+                diary.LogApril = item.LogApril;
+                diary.LogMay = item.LogMay;
+                diary.LogJune = item.LogJune;
+                diary.LogJuly = item.LogJuly;
+                diary.LogAugust = item.LogAugust;
+                diary.LogSeptember = item.LogSeptember;
+                diary.LogOctober = item.LogOctober;
+                diary.LogNovember = item.LogNovember;
+                diary.LogDecember = item.LogDecember;
+                diary.WorkJanuarySum = SylavexClassLibrary.Bit1Get(item.LogJanuary).Count();
+                diary.WorkFebruarySum = SylavexClassLibrary.Bit1Get(item.LogFebruary).Count();
+                diary.WorkMarchSum = SylavexClassLibrary.Bit1Get(item.LogMarch).Count();
+                diary.WorkAprilSum = SylavexClassLibrary.Bit1Get(item.LogApril).Count();
+                diary.WorkMaySum = SylavexClassLibrary.Bit1Get(item.LogMay).Count();
+                diary.WorkJuneSum = SylavexClassLibrary.Bit1Get(item.LogJune).Count();
+                diary.WorkJulySum = SylavexClassLibrary.Bit1Get(item.LogJuly).Count();
+                diary.WorkAugustSum = SylavexClassLibrary.Bit1Get(item.LogAugust).Count();
+                diary.WorkSeptemberSum = SylavexClassLibrary.Bit1Get(item.LogSeptember).Count();
+                diary.WorkOctoberSum = SylavexClassLibrary.Bit1Get(item.LogOctober).Count();
+                diary.WorkNovemberSum = SylavexClassLibrary.Bit1Get(item.LogNovember).Count();
+                diary.WorkDecemberSum = SylavexClassLibrary.Bit1Get(item.LogDecember).Count();
 
-                list.Add(firstitem);
+                list.Add(diary);
             };
             if (list.Count != 0)
                 await _repository.UpdateManyAsync(list);

@@ -37,8 +37,8 @@ namespace Sylavex.ProjectManagement.SettleStaffWorkDiarys
                 return null;
 
             // The record is loaded again through base.GetAsync only after the scope check has passed.
-            var settleStaffDto = await base.GetAsync(id);
-            return settleStaffDto;
+            var diaryDto = await base.GetAsync(id);
+            return diaryDto;
         }
         /// <summary>
         /// 批量删除

@@ -22,26 +22,26 @@ namespace Sylavex.ProjectManagement.SettleStaffWorkDiarys
         /// </summary>
         public async Task<bool> SettleCalculate(Guid projectId)
         {
-            var repositoryQueryable = await _repository.GetQueryableAsync();
-            var settleAssignmentStaffsRepositoryQueryable = await _settleAssignmentStaffsRepository.GetQueryableAsync();
+            var diaryQuery = await _repository.GetQueryableAsync();
+            var assignmentStaffQuery = await _settleAssignmentStaffsRepository.GetQueryableAsync();
             // Year then month order matters: StaffWorkSwitchCal is applied to each month in turn,
             // so records must arrive chronologically.
-            var query = settleAssignmentStaffsRepositoryQueryable.Where(x => x.ProjectId == projectId).OrderBy(x => x.Year).ThenBy(x => x.Month);
+            var query = assignmentStaffQuery.Where(x => x.ProjectId == projectId).OrderBy(x => x.Year).ThenBy(x => x.Month);
             var queryGroup = query.GroupBy(x => x.StaffId);
             List<CreateUpdateSettleStaffWorkDiaryDto> allList = new List<CreateUpdateSettleStaffWorkDiaryDto>();
-            foreach (var groupItem in queryGroup)
+            foreach (var staffGroup in queryGroup)
             {
 
-                foreach (var item in groupItem)
+                foreach (var assignmentStaff in staffGroup)
                 {
                     // One dto per staff member and year, as in SaveByProject.
-                    var dto = allList.FirstOrDefault(x => x.StaffId == item.StaffId && x.Year == item.Year);
+                    var dto = allList.FirstOrDefault(x => x.StaffId == assignmentStaff.StaffId && x.Year == assignmentStaff.Year);
                     if (dto is null)
                     {
-                        dto = new CreateUpdateSettleStaffWorkDiaryDto { StaffId = item.StaffId, StaffName = item.StaffName, Year = item.Year };
+                        dto = new CreateUpdateSettleStaffWorkDiaryDto { StaffId = assignmentStaff.StaffId, StaffName = assignmentStaff.StaffName, Year = assignmentStaff.Year };
                         allList.Add(dto);
                     }
-                    StaffWorkSwitchCal(item, dto);
+                    StaffWorkSwitchCal(assignmentStaff, dto);
                 }
 
 
@@ -50,8 +50,8 @@ namespace Sylavex.ProjectManagement.SettleStaffWorkDiarys
             List<CreateUpdateSettleStaffWorkDiaryDto> editList = new List<CreateUpdateSettleStaffWorkDiaryDto>();
             foreach (var dto in allList)
             {
-                var sharpenWorkDiary = repositoryQueryable.FirstOrDefault(x => x.StaffId == dto.StaffId && x.Year == dto.Year);
-                if (sharpenWorkDiary is null)
+                var storedDiary = diaryQuery.FirstOrDefault(x => x.StaffId == dto.StaffId && x.Year == dto.Year);
+                if (storedDiary is null)
                 {
                     addList.Add(dto);
 
@@ -61,12 +61,12 @@ namespace Sylavex.ProjectManagement.SettleStaffWorkDiarys
                     var diary = ObjectMapper.Map<CreateUpdateSettleStaffWorkDiaryDto, SettleStaffWorkDiary>(dto);
                     // The fresh figures are combined with the stored diary rather than replacing
                     // it, then copied back onto the tracked entity.
-                    StaffLogicOr(diary, sharpenWorkDiary);
+                    StaffLogicOr(diary, storedDiary);
                     var updateDto = ObjectMapper.Map<SettleStaffWorkDiary, CreateUpdateSettleStaffWorkDiaryDto>(diary);
                     // The stored diary keeps its cascade id and company.
-                    updateDto.CascadeId = sharpenWorkDiary.CascadeId;
-                    updateDto.CompanyId = sharpenWorkDiary.CompanyId;
-                    ObjectMapper.Map(updateDto, sharpenWorkDiary);
+                    updateDto.CascadeId = storedDiary.CascadeId;
+                    updateDto.CompanyId = storedDiary.CompanyId;
+                    ObjectMapper.Map(updateDto, storedDiary);
                 }
             }
             if (addList.Count() > 0)

@@ -20,20 +20,20 @@ namespace Sylavex.ProjectManagement.SettleStaffWorkDiarys
         {
             var result = await base.GetListAsync(input);
 
-            var dto = ObjectMapper.Map<List<SettleStaffWorkDiaryDto>, List<SettleStaffWorkDiaryTableDto>>(result.Items.ToList());
-            return new PagedResultDto<SettleStaffWorkDiaryTableDto>(result.TotalCount, dto);
+            var itemDtos = ObjectMapper.Map<List<SettleStaffWorkDiaryDto>, List<SettleStaffWorkDiaryTableDto>>(result.Items.ToList());
+            return new PagedResultDto<SettleStaffWorkDiaryTableDto>(result.TotalCount, itemDtos);
         }
 
 
         public async Task<PagedResultDto<SettleStaffWorkDiaryDto>> CreateManyAsync(List<CreateUpdateSettleStaffWorkDiaryDto> input)
         {
-            var entitys = ObjectMapper.Map<List<CreateUpdateSettleStaffWorkDiaryDto>, List<SettleStaffWorkDiary>>(input);
-            await _repository.InsertManyAsync(entitys);
+            var entities = ObjectMapper.Map<List<CreateUpdateSettleStaffWorkDiaryDto>, List<SettleStaffWorkDiary>>(input);
+            await _repository.InsertManyAsync(entities);
 
-            var dto = ObjectMapper.Map<List<SettleStaffWorkDiary>, List<SettleStaffWorkDiaryDto>>(entitys);
+            var itemDtos = ObjectMapper.Map<List<SettleStaffWorkDiary>, List<SettleStaffWorkDiaryDto>>(entities);
 
             // The count is just the number of entries inserted in this call; no paging applies.
-            return new PagedResultDto<SettleStaffWorkDiaryDto>(dto.Count(), dto);
+            return new PagedResultDto<SettleStaffWorkDiaryDto>(itemDtos.Count(), itemDtos);
         }
     }
 }

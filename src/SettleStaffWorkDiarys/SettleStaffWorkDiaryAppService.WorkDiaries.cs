@@ -123,11 +123,11 @@ namespace Sylavex.ProjectManagement.SettleStaffWorkDiarys
             // Count runs on the filtered query before paging, so the total covers every match, not
             // just this page.
             var count = queryable.Count();
-            var entityDtos = queryable.Skip(input.SkipCount)
+            var items = queryable.Skip(input.SkipCount)
                 .Take(input.MaxResultCount)
                 .ToList();
 
-            var workDiaryDtos = ObjectMapper.Map<List<SettleStaffWorkDiary>, List<SettleStaffWorkDiaryDto>>(entityDtos);
+            var workDiaryDtos = ObjectMapper.Map<List<SettleStaffWorkDiary>, List<SettleStaffWorkDiaryDto>>(items);
 
             // 载入职称、部门、在职情况
             foreach (var dto in workDiaryDtos)

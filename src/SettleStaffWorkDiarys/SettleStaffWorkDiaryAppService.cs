@@ -96,7 +96,7 @@ namespace Sylavex.ProjectManagement.SettleStaffWorkDiarys
             return new PagedResultDto<SettleStaffWorkDiarySelectDto>
             (
                 result.TotalCount,
-                            (IReadOnlyList<SettleStaffWorkDiarySelectDto>)itemDtos
+                itemDtos
             );
         }
 
@@ -111,7 +111,7 @@ namespace Sylavex.ProjectManagement.SettleStaffWorkDiarys
             return new PagedResultDto<SettleStaffWorkDiaryTableDto>
             (
                 result.TotalCount,
-                (IReadOnlyList<SettleStaffWorkDiaryTableDto>)itemDtos
+                itemDtos
             );
         }
         private static IQueryable<SettleStaffWorkDiary> FilterByInputFilter(IQueryable<SettleStaffWorkDiary> query, string inputFilter)
@@ -171,7 +171,7 @@ namespace Sylavex.ProjectManagement.SettleStaffWorkDiarys
             return new PagedResultDto<SettleStaffWorkDiaryDto>
             (
                 itemDtos.Count(),
-                (IReadOnlyList<SettleStaffWorkDiaryDto>)itemDtos
+                itemDtos
             );
         }
 
@@ -236,7 +236,7 @@ namespace Sylavex.ProjectManagement.SettleStaffWorkDiarys
             return new PagedResultDto<SettleStaffWorkDiaryDto>
             (
                itemDtos.Count(),
-               (IReadOnlyList<SettleStaffWorkDiaryDto>)itemDtos
+                itemDtos
             );
         }
 
