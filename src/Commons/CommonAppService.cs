@@ -62,8 +62,8 @@ public class CommonAppService : ProjectManagementAppService, ICommonAppService
 
     public string ExportFromUpload(string modelName, IFormFile file)
     {
-        string adsPath = SylavexClassLibrary.ExportFromUpload("ProjectManagement", modelName, file);
-        return adsPath;
+        string path = SylavexClassLibrary.ExportFromUpload("ProjectManagement", modelName, file);
+        return path;
     }
 
 
@@ -108,8 +108,8 @@ public class CommonAppService : ProjectManagementAppService, ICommonAppService
         var currentRoles = await GetCurrentUserRoles().ConfigureAwait(false);
         // Role matching is exact and case-sensitive against "admin"; any such role lifts the
         // branch filter whatever the caller passed for flagCascadeId.
-        var result = currentRoles.Where(x => x.Equals("admin"));
-        if (result.Count() > 0)
+        var adminRoles = currentRoles.Where(x => x.Equals("admin"));
+        if (adminRoles.Count() > 0)
             flagCascadeId = false;
         // Filtering is deferred: only the query expression is extended here, and nothing runs
         // until the caller enumerates it.

@@ -88,12 +88,12 @@ namespace Sylavex.ProjectManagement.SettleAssignments
         {
             if(string.IsNullOrEmpty(input.CascadeId) && input.ProjectId.HasValue)
             {
-                var selectproject = (await _settleProjectRepository.GetListAsync(x => x.Id == input.ProjectId)
+                var selectProject = (await _settleProjectRepository.GetListAsync(x => x.Id == input.ProjectId)
                     .ConfigureAwait(false)).FirstOrDefault();
-                if (selectproject != null)
+                if (selectProject != null)
                 {
-                    input.CascadeId = selectproject.CascadeId;
-                    input.ProjectNameShort = selectproject.NameShort;
+                    input.CascadeId = selectProject.CascadeId;
+                    input.ProjectNameShort = selectProject.NameShort;
                 }
             }
             var flagSettle = await _commonAppService.GetProjectSettleStatus(input.ProjectId).ConfigureAwait(false);

@@ -124,14 +124,14 @@ namespace Sylavex.ProjectManagement.SettleCompanys
             IQueryable<SettleCompany> query, string inputFilter)
         {
             if (string.IsNullOrWhiteSpace(inputFilter)) return query;
-            var CommonCondition = new string[]
+            var filterFields = new string[]
             {
                 "Number", //编号必须要
                 "Name", //名称必须要
             };
             Expression<Func<SettleCompany, bool>> expression =
                 LambdaExpressionBuilder.GetCommonFilterExpression<SettleCompany>(
-                    CommonCondition, inputFilter);
+                    filterFields, inputFilter);
             query = query.Where(expression);
             return query;
         }

@@ -44,8 +44,8 @@ namespace Sylavex.ProjectManagement.SettleProjects
                 if (!sameName.Any())
                 {
 
-                    var result = query.Where(x => x.BuildCompanyId == (dto.BuildCompanyId ?? Guid.Parse("3a16f674-3709-c4bd-f76f-468d7e9a1ab8")) && x.NameShort == dto.NameShort);
-                    if (result.Count() == 0)
+                    var stored = query.Where(x => x.BuildCompanyId == (dto.BuildCompanyId ?? Guid.Parse("3a16f674-3709-c4bd-f76f-468d7e9a1ab8")) && x.NameShort == dto.NameShort);
+                    if (stored.Count() == 0)
                     {
                         dtos.Add(dto);
 

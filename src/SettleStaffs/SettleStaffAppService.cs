@@ -222,9 +222,9 @@ namespace Sylavex.ProjectManagement.SettleStaffs
         private static IQueryable<SettleStaff> FilterByInputFilter(IQueryable<SettleStaff> query, string inputFilter)
         {
             if (string.IsNullOrWhiteSpace(inputFilter)) return query;
-            string[] nonTraversableFields = { "Name", "CompanyNameShort", "Department", "TitleLevel", "Degree", "Profession", "SpecializedField", "CompanyId" };
+            string[] filterFields = { "Name", "CompanyNameShort", "Department", "TitleLevel", "Degree", "Profession", "SpecializedField", "CompanyId" };
 
-            var expression = LambdaExpressionBuilder.GetCommonFilterExpression<SettleStaff>(nonTraversableFields, inputFilter);
+            var expression = LambdaExpressionBuilder.GetCommonFilterExpression<SettleStaff>(filterFields, inputFilter);
             query = query.Where(expression);
             return query;
         }
@@ -273,13 +273,13 @@ namespace Sylavex.ProjectManagement.SettleStaffs
             foreach (var dto in input)
             {
 
-                var temp = dtos.Where(x => x.Name == dto.Name && x.CompanyId == dto.CompanyId);
+                var sameName = dtos.Where(x => x.Name == dto.Name && x.CompanyId == dto.CompanyId);
                 //本次提交出本次提交数据验重
-                if (!temp.Any())
+                if (!sameName.Any())
                 {
                     //数据库数据验重
-                    var result = query.Where(x => x.CompanyId == dto.CompanyId && x.Name == dto.Name);
-                    if (result.Count() == 0)
+                    var stored = query.Where(x => x.CompanyId == dto.CompanyId && x.Name == dto.Name);
+                    if (stored.Count() == 0)
                     {
                         //写入 当前提交数据
                         dtos.Add(dto);
@@ -434,13 +434,13 @@ namespace Sylavex.ProjectManagement.SettleStaffs
                 dto.CompanyId = Guid.Parse("3a16f674-3709-c4bd-f76f-468d7e9a1ab8");
                 dto.CompanyNameShort = "测试单位";
 
-                var temp = dtos.Where(x => x.Name == staffName);
+                var sameName = dtos.Where(x => x.Name == staffName);
                 //本次提交出本次提交数据验重
-                if (!temp.Any())
+                if (!sameName.Any())
                 {
                     //数据库数据验重
-                    var result = query.Where(x => x.Name == staffName && x.CompanyId == dto.CompanyId);
-                    if (result.Count() == 0) dtos.Add(dto);
+                    var stored = query.Where(x => x.Name == staffName && x.CompanyId == dto.CompanyId);
+                    if (stored.Count() == 0) dtos.Add(dto);
                 }
             }
             var items = ObjectMapper.Map<List<CreateUpdateSettleStaffDto>, List<SettleStaff>>(dtos);
@@ -459,11 +459,11 @@ namespace Sylavex.ProjectManagement.SettleStaffs
         {
             var query = await _repository.GetQueryableAsync();
             query = await _commonAppService.FilterByCascadeIds(query, flagCascadeId);
-            var queryStaffWrokDiary = await _staffWorkDiaryRepository.GetQueryableAsync();  // 员工考勤记录
+            var queryStaffWorkDiary = await _staffWorkDiaryRepository.GetQueryableAsync();  // 员工考勤记录
             var staff = query.FirstOrDefault(x => x.Id == id);
             if (staff == null) return false;
-            var staffWrokDiaryList = queryStaffWrokDiary.Where(x => x.StaffId == staff.Id);
-            foreach (var staffWorkDiary in staffWrokDiaryList)
+            var staffWorkDiaryList = queryStaffWorkDiary.Where(x => x.StaffId == staff.Id);
+            foreach (var staffWorkDiary in staffWorkDiaryList)
             {
                 staffWorkDiary.CascadeId = staff.CascadeId;
             }
