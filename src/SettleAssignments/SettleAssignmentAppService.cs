@@ -343,11 +343,11 @@ namespace Sylavex.ProjectManagement.SettleAssignments
                 }
             }
 
-            item.SettlementAmoun =    (decimal)(project.PriceProfessorSum * item.ProfessorSumDay +
-                                       project.PriceSeniorSum * item.SeniorSumDay +
-                                       project.PriceMiddleSum * item.MiddleSumDay +
-                                       project.PriceJuniorSum * item.JuniorSumDay +
-                                       project.PriceOtherSum * item.OtherSumDay) / 10000;
+            item.SettlementAmoun = (project.PriceProfessorSum * item.ProfessorSumDay +
+                                    project.PriceSeniorSum * item.SeniorSumDay +
+                                    project.PriceMiddleSum * item.MiddleSumDay +
+                                    project.PriceJuniorSum * item.JuniorSumDay +
+                                    project.PriceOtherSum * item.OtherSumDay) / 10000;
             
             return ObjectMapper.Map<SettleAssignment, SettleAssignmentDto>(item);
         }

@@ -93,7 +93,7 @@ namespace Sylavex.ProjectManagement.SettleProjects
                         break;
                 }
             }
-            item.SettlementAmoun = (decimal)(item.PriceProfessorSum * item.ProfessorSumDay + item.PriceSeniorSum * item.SeniorSumDay + item.PriceMiddleSum * item.MiddleSumDay + item.PriceJuniorSum * item.JuniorSumDay + item.PriceOtherSum * item.OtherSumDay) / 10000m;
+            item.SettlementAmoun = (item.PriceProfessorSum * item.ProfessorSumDay + item.PriceSeniorSum * item.SeniorSumDay + item.PriceMiddleSum * item.MiddleSumDay + item.PriceJuniorSum * item.JuniorSumDay + item.PriceOtherSum * item.OtherSumDay) / 10000m;
             return ObjectMapper.Map<SettleProject, SettleProjectDto>(item);
         }
 
@@ -112,7 +112,7 @@ namespace Sylavex.ProjectManagement.SettleProjects
             if (projectQuery.Count() == 0) return null;
             var orgQuery = await _orgRepository.GetQueryableAsync();
 
-            if (input.OwnerCompanyId.HasValue )
+            if (input.OwnerCompanyId.HasValue)
             {
                 var org = orgQuery.FirstOrDefault(x => x.Id == input.OwnerCompanyId);
                 if (org != null)

@@ -312,9 +312,8 @@ namespace Sylavex.ProjectManagement.SettleProjects
 
             // Price fields are multiplied by whole days and the total is divided by 10000, so the
             // amount is stored in units of ten thousand. Example: a price of 1500 per day times 20
-            // days is 30000, stored as 3. Division happens after the cast to decimal, so fractions
-            // are kept.
-            item.SettlementAmoun = (decimal)((item.PriceProfessorSum * item.ProfessorSumDay) +
+            // days is 30000, stored as 3. The prices are decimal, so the division keeps fractions.
+            item.SettlementAmoun = ((item.PriceProfessorSum * item.ProfessorSumDay) +
                                     (item.PriceSeniorSum * item.SeniorSumDay) +
                                     (item.PriceMiddleSum * item.MiddleSumDay) +
                                     (item.PriceJuniorSum * item.JuniorSumDay) +
