@@ -77,10 +77,10 @@ namespace Sylavex.ProjectManagement.SettleAssignmentStaffs
                 dto.Year = year;
                 dto.StaffId = staffId;
                 dtos.Add(dto);
-            };
-           // All months are saved in one PostListAsync call, one record per month for the same staff
-           // member and year.
-           var result = await PostListAsync(dtos);
+            }
+            // All months are saved in one PostListAsync call, one record per month for the same staff
+            // member and year.
+            var result = await PostListAsync(dtos);
             return ObjectMapper.Map<List<SettleAssignmentStaffDto>, List<SettleAssignmentStaffTableDto>>(result.Items.ToList());
         }
         /// <summary>
@@ -101,7 +101,7 @@ namespace Sylavex.ProjectManagement.SettleAssignmentStaffs
                 var isSettle = await _commonAppService.GetProjectSettleStatus(item.ProjectId);
                 // If any record belongs to a settled project, nothing in the batch is deleted.
                 if (isSettle) return false;
-            };
+            }
             await _repository.DeleteManyAsync(query);
             return true;
         }

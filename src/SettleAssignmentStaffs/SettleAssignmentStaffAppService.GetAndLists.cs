@@ -68,7 +68,7 @@ namespace Sylavex.ProjectManagement.SettleAssignmentStaffs
 
             // Without a sort order, paging would be unstable, so the default is StaffId
             // descending.
-            if (input.Sorting.IsNullOrWhiteSpace() == true)
+            if (input.Sorting.IsNullOrWhiteSpace())
                 input.Sorting = $"{nameof(SettleAssignmentStaff.StaffId)} DESC";
 
             // Sorting is a dynamic LINQ string, so an unknown property name fails at this line.

@@ -130,7 +130,7 @@ namespace Sylavex.ProjectManagement.SettleAssignmentStaffs
             {
                 return null;
             }
-          var dto=        await base.UpdateAsync(id, input);
+            var dto = await base.UpdateAsync(id, input);
 
             return dto;
         }

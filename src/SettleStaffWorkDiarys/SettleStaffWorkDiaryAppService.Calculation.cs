@@ -49,7 +49,7 @@ namespace Sylavex.ProjectManagement.SettleStaffWorkDiarys
                     // assignments counts once in the month's sum.
                     StaffWorkSwitchCal(assignmentStaff, dto);
                 }
-            };
+            }
 
             var putDtos = new List<CreateUpdateSettleStaffWorkDiaryDto>();
             var postDtos = new List<CreateUpdateSettleStaffWorkDiaryDto>();

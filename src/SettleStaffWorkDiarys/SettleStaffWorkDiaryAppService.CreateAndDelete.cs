@@ -59,7 +59,7 @@ namespace Sylavex.ProjectManagement.SettleStaffWorkDiarys
                     input.CascadeId = staff.CascadeId;
                 }
             }
-            SettleStaffWorkDiaryDto dto= await base.CreateAsync(input);
+            SettleStaffWorkDiaryDto dto = await base.CreateAsync(input);
             return dto;
         }
 
@@ -132,7 +132,7 @@ namespace Sylavex.ProjectManagement.SettleStaffWorkDiarys
                 diary.WorkDecemberSum = SylavexClassLibrary.Bit1Get(item.LogDecember).Count();
 
                 list.Add(diary);
-            };
+            }
             if (list.Count != 0)
                 await _repository.UpdateManyAsync(list);
 
