@@ -285,7 +285,7 @@ namespace Sylavex.ProjectManagement.SettleAssignments
                     .ConfigureAwait(false))
                 .FirstOrDefault(x => x.Id == item.ProjectId);
            
-            item.ProjectNameShort = project.NameShort;
+            item.ProjectNameShort = project?.NameShort;
             
             item.ProfessorSumDay = 0;
             item.SeniorSumDay = 0;
@@ -343,11 +343,11 @@ namespace Sylavex.ProjectManagement.SettleAssignments
                 }
             }
 
-            item.SettlementAmoun = (project.PriceProfessorSum * item.ProfessorSumDay +
-                                    project.PriceSeniorSum * item.SeniorSumDay +
-                                    project.PriceMiddleSum * item.MiddleSumDay +
-                                    project.PriceJuniorSum * item.JuniorSumDay +
-                                    project.PriceOtherSum * item.OtherSumDay) / 10000;
+            item.SettlementAmoun = project == null ? 0 : (project.PriceProfessorSum * item.ProfessorSumDay +
+                                                      project.PriceSeniorSum * item.SeniorSumDay +
+                                                      project.PriceMiddleSum * item.MiddleSumDay +
+                                                      project.PriceJuniorSum * item.JuniorSumDay +
+                                                      project.PriceOtherSum * item.OtherSumDay) / 10000;
             
             return ObjectMapper.Map<SettleAssignment, SettleAssignmentDto>(item);
         }

@@ -141,6 +141,11 @@ public class SettleAssignmentTests(AppFixture app)
         await app.SqlAsync("""UPDATE "SettleAssignments" SET "ProfessorSumDay" = 0 WHERE "Id" = @p0""", assignment.Id);
         Assert.True(await Admin.PostAsync<bool>($"{Api}/{project.Id}/refresh-by-project-id"));
         Assert.Equal(3, (await Admin.GetAsync<SettleAssignmentDto>($"{Api}/{assignment.Id}")).ProfessorSumDay);
+
+        var withoutProject = await Admin.PostAsync<SettleAssignmentDto>(Api, new CreateUpdateSettleAssignmentDto { Number = Unique("N"), Name = "Without project" });
+        await Admin.BookAsync(withoutProject, professor, 2026, 8, 0b101);
+        dto = await Admin.PostAsync<SettleAssignmentDto>($"{Api}/{withoutProject.Id}/refresh");
+        Assert.Equal((1, 2, (string)null, 0m), (dto.ProfessorSum, dto.ProfessorSumDay, dto.ProjectNameShort, dto.SettlementAmoun));
         Assert.True(await Admin.PostAsync<bool>($"{Api}/refresh-all"));
     }
 
